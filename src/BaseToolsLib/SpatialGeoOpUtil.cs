@@ -1,10 +1,5 @@
 using System;
-using ESRI.ArcGIS.ADF.BaseClasses;
-using ESRI.ArcGIS.ADF.CATIDs;
-using ESRI.ArcGIS.ADF.COMSupport;
-using ESRI.ArcGIS.ArcMapUI;
 using ESRI.ArcGIS.Display;
-using ESRI.ArcGIS.Framework;
 using ESRI.ArcGIS.Geometry;
 using ESRI.ArcGIS.esriSystem;
 

@@ -8,6 +8,7 @@ using ESRI.ArcGIS.Geometry;
 using System.Reflection;
 using IXVOTEC.TELVOZO.EditorFramework;
 using IXVOTEC.TELVOZO.SubSystemManager;
+using Point = System.Drawing.Point;
 
 namespace IXVOTEC.TELVOZO.EditorCommandLib
 {

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 
 using IXVOTEC.TELVOZO.EditorFramework;
 using IXVOTEC.TELVOZO.SubSystemManager;
-using IXVOTEC.TELVOZO.BaseCommandAndTool;
 
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;

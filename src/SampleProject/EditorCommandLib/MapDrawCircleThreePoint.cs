@@ -37,7 +37,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
         public MapDrawCircleThreePoint()
         {
-            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.面图层;//初始化支持面图层
+            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.AllowPolylineLayer;//初始化支持面图层
         }
 
         /// <summary>

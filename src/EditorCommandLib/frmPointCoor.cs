@@ -35,11 +35,11 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 			this.TxtY.Location = new System.Drawing.Point(40, 36);
 			this.TxtY.Name = "TxtY";
 			this.TxtY.Size = new System.Drawing.Size(120, 21);
-			this.OKBUTTON.Location = new System.Drawing.Point(60, 66);
+			this.OKBUTTON.Location = new System.Drawing.Point(56, 66);
 			this.OKBUTTON.Name = "OKBUTTON";
-			this.OKBUTTON.Size = new System.Drawing.Size(58, 22);
+			this.OKBUTTON.Size = new System.Drawing.Size(66, 26);
 			this.OKBUTTON.Text = "确定";
-			this.ClientSize = new System.Drawing.Size(170, 96);
+			this.ClientSize = new System.Drawing.Size(170, 100);
 			this.Controls.Add(this.LblX);
 			this.Controls.Add(this.TxtX);
 			this.Controls.Add(this.LblY);

@@ -84,7 +84,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 if (m_pArrayPoint.Count < 2) return;
                 if (this.m_pArcLineFeedback == null) return;
 
-                IPolyline vLine = m_pArcLineFeedback.Stop();
+                m_pArcLineFeedback.Stop();
+                IPolyline vLine = (IPolyline)vSegColl;
 
                 if (vLine == null)
                 {

@@ -65,7 +65,8 @@ namespace ESRI.ArcGIS.Controls
         {
             base.OnMouseDown(e);
             Focus();
-            if (m_CurrentTool != null) m_CurrentTool.OnMouseDown(Button(e.Button), Shift(), e.X, e.Y);
+            //the second press of a double click comes as OnDblClick only
+            if (m_CurrentTool != null && e.Clicks < 2) m_CurrentTool.OnMouseDown(Button(e.Button), Shift(), e.X, e.Y);
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
@@ -119,7 +120,7 @@ namespace ESRI.ArcGIS.Controls
                 for (IFeature f = cursor.NextFeature(); f != null; f = cursor.NextFeature())
                     display.Paint(e.Graphics, f.Shape, symbol);
             }
-            foreach (IFeature f in m_Map.Selection.Select(s => s.Item2).Where(f => f.Shape != null))
+            foreach (IFeature f in m_Map.Selection.Select(s => s.Item2).Where(f => f.Shape != null && !((Feature)f).IsDeleted))
                 display.Paint(e.Graphics, f.Shape, Symbol(Color.Cyan));
             foreach (Element element in m_Map.Elements.OfType<Element>().Where(el => el.Geometry != null))
                 display.Paint(e.Graphics, element.Geometry, element.ElementSymbol);

@@ -363,7 +363,7 @@ namespace ESRI.ArcGIS.Display
             {
                 int x, y;
                 Transformation.FromMapPoint((IPoint)geometry, out x, out y);
-                int size = Math.Max(4, (int)(symbol is IMarkerSymbol ? ((IMarkerSymbol)symbol).Size : 6));
+                int size = Math.Max(4, (int)(symbol is IMarkerSymbol ? ((IMarkerSymbol)symbol).Size : 8));
                 using (Brush brush = new SolidBrush(color)) g.FillRectangle(brush, x - size / 2, y - size / 2, size, size);
                 return;
             }

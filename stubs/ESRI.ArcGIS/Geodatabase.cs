@@ -283,7 +283,10 @@ namespace ESRI.ArcGIS.Geodatabase
         public void Delete()
         {
             m_Class.Rows.Remove(this);
+            IsDeleted = true;
         }
+
+        internal bool IsDeleted;
     }
 
     public class SpatialFilterClass : ISpatialFilter

@@ -707,6 +707,7 @@ namespace ESRI.ArcGIS.Geometry
         {
             for (int p = 0; p < Parts.Count; p++)
             {
+                if (Parts[p].Count < 3) continue; //a straight segment stays as it is
                 double z = Parts[p][0].Z;
                 Nts.Geometry g = NtsUtil.ToNts(PartGeometry(p));
                 if (maxAllowableOffset > 0) g = DouglasPeuckerSimplifier.Simplify(g, maxAllowableOffset);

@@ -69,7 +69,7 @@ namespace IXVOTEC.TELVOZO.EditorHost
             int i = Controls.Count - 17;
             Button pButton = new Button { Text = strText, Name = "Btn" + i };
             pButton.SetBounds(4 + (i % 3) * 98, 380 + (i / 3) * 30, 94, 26);
-            pButton.Click += (s, e) => pClick();
+            pButton.Click += (s, e) => { pClick(); RefreshVertices(); };
             Controls.Add(pButton);
         }
 

@@ -214,7 +214,8 @@ namespace ESRI.ArcGIS.Geodatabase
         {
             ISpatialFilter spatial = filter as ISpatialFilter;
             List<IFeature> found = Rows.Where(r => r.StoredShape != null && !r.StoredShape.IsEmpty
-                && (spatial == null || spatial.Geometry == null || Intersects(r.StoredShape, spatial.Geometry))).ToList<IFeature>();
+                && (spatial == null || spatial.Geometry == null || Intersects(r.StoredShape, spatial.Geometry)))
+                .Select(r => (IFeature)r.Snapshot()).ToList();
             return new FeatureCursor(found);
         }
 
@@ -275,14 +276,30 @@ namespace ESRI.ArcGIS.Geodatabase
             else m_Values[Index] = Value;
         }
 
+        /// <summary>A fresh row object, as a search reads it: the stored shape, not unstored changes.</summary>
+        internal Feature Snapshot()
+        {
+            Feature copy = new Feature(m_Class, OID);
+            Array.Copy(m_Values, copy.m_Values, m_Values.Length);
+            copy.Shape = StoredShape;
+            copy.StoredShape = StoredShape;
+            return copy;
+        }
+
         public void Store()
         {
             StoredShape = ShapeCopy;
+            Feature row = m_Class.Rows.Find(r => r.OID == OID);
+            if (row != null && row != this)
+            {
+                Array.Copy(m_Values, row.m_Values, m_Values.Length);
+                row.StoredShape = StoredShape;
+            }
         }
 
         public void Delete()
         {
-            m_Class.Rows.Remove(this);
+            m_Class.Rows.RemoveAll(r => r.OID == OID);
         }
     }
 

@@ -120,8 +120,8 @@ namespace ESRI.ArcGIS.Controls
                 for (IFeature f = cursor.NextFeature(); f != null; f = cursor.NextFeature())
                     display.Paint(e.Graphics, f.Shape, symbol);
             }
-            foreach (IFeature f in m_Map.Selection.Select(s => s.Item2).Where(f => f.Shape != null && !((Feature)f).IsDeleted))
-                display.Paint(e.Graphics, f.Shape, Symbol(Color.Cyan));
+            foreach (Feature f in m_Map.Selection.Select(s => ((Feature)s.Item2).StoredRow).Where(f => f != null && f.StoredShape != null))
+                display.Paint(e.Graphics, f.StoredShape, Symbol(Color.Cyan));
             foreach (Element element in m_Map.Elements.OfType<Element>().Where(el => el.Geometry != null))
                 display.Paint(e.Graphics, element.Geometry, element.ElementSymbol);
             foreach (DisplayFeedback feedback in display.Feedbacks)

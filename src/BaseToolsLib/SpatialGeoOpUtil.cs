@@ -90,35 +90,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             else
             {
 
-                double alf_Azimuth = 0.0;
-                if (pPoint2.X - pPoint1.X >= 0 && pPoint2.Y - pPoint1.Y >= 0)
-                {
-                    if (pPoint2.X - pPoint1.X == 0)
-                        alf_Azimuth = 0;
-                    else
-                        alf_Azimuth = 270 + Math.Atan(Math.Abs((pPoint2.Y - pPoint1.Y) / (pPoint2.X - pPoint1.X)));
-                }
-                else if (pPoint2.X - pPoint1.X <= 0 && pPoint2.Y - pPoint1.Y >= 0)
-                {
-                    if (pPoint2.Y - pPoint1.Y == 0)
-                        alf_Azimuth = 90;
-                    else
-                        alf_Azimuth = Math.Atan(Math.Abs((pPoint2.X - pPoint1.X) / (pPoint2.Y - pPoint1.Y)));
-                }
-                else if (pPoint2.X - pPoint1.X <= 0 && pPoint2.Y - pPoint1.Y <= 0)
-                {
-                    if (pPoint2.X - pPoint1.X == 0)
-                        alf_Azimuth = 180;
-                    else
-                        alf_Azimuth = 90 + Math.Atan(Math.Abs((pPoint2.Y - pPoint1.Y) / (pPoint2.X - pPoint1.X)));
-                }
-                else if (pPoint2.X - pPoint1.X >= 0 && pPoint2.Y - pPoint1.Y <= 0)
-                {
-                    if (pPoint2.Y - pPoint1.Y == 0)
-                        alf_Azimuth = 270;
-                    else
-                        alf_Azimuth = 180 + Math.Atan(Math.Abs((pPoint2.X - pPoint1.X) / (pPoint2.Y - pPoint1.Y)));
-                }
+                double alf_Azimuth = GetAzimuth(pPoint1, pPoint2);
                 double latRad = Math.PI * (bta + alf_Azimuth) / 180.0;
                 dbX = pPoint2.X + ExtendLen * dbl_L * Math.Sin(latRad);
                 dbY = pPoint2.Y + ExtendLen * dbl_L * Math.Cos(latRad);

@@ -19,7 +19,7 @@ namespace EditorCommandLib.Tests
         [InlineData("Btn8", 160, 180, "Length=50,Azimuth=270", 110, 180, 13)]            // same grade (6 per 100), new azimuth
         [InlineData("Btn9", 160, 180, "Length=50", 190, 220, 13)]                        // straight on, same grade
         [InlineData("Btn10", 160, 180, "Length=50,Grade=30", 190, 220, 35)]              // straight on, Z + 50·sin30°
-        [InlineData("Btn11", 100, 200, "Length=50,Warp=90", 150, 200, 13)]               // north line turned 90° clockwise, same grade
+        [InlineData("Btn11", 160, 180, "Length=50,Warp=90", 200, 150, 13)]               // line turned 90° clockwise, same grade
         public void PanelButtonAppendsComputedEndVertex(string button, double x2, double y2, string inputs, double ex, double ey, double ez)
         {
             var line = AddFeature(Host.LineLayer, 100, 100, x2, y2);

@@ -1,0 +1,48 @@
+using System.Linq;
+using IXVOTEC.TELVOZO.EditorCommandLib;
+using Xunit;
+
+namespace EditorCommandLib.Tests
+{
+    public class MapExtentTests : EditorTestBase
+    {
+        [Fact]
+        public void ClickTargetThenLineEndExtendsThatEndToTheTarget()
+        {
+            AddFeature(Host.LineLayer, 500, 100, 500, 900);   // target at x=500
+            AddFeature(Host.LineLayer, 50, 100, 50, 900);     // target at x=50
+            var line = AddFeature(Host.LineLayer, 100, 400, 300, 500);
+            Use<MapExtent>();
+
+            Click(500, 200);   // target
+            Click(300, 500);   // its To end: ray (100,400)->(300,500) meets x=500 at y=600
+            Click(50, 800);
+            Click(100, 400);   // its From end meets x=50 at y=375
+
+            var v = Vertices(Features(Host.LineLayer).Single(f => f.OID == line.OID));
+            Assert.Equal(4, v.Length);
+            Near(50, 375, v[0]);
+            Near(100, 400, v[1]);
+            Near(300, 500, v[2]);
+            Near(500, 600, v[3]);
+        }
+
+        [Fact]
+        public void LinesThatNeverCrossChangeNothing()
+        {
+            AddFeature(Host.LineLayer, 500, 100, 500, 300);
+            var line = AddFeature(Host.LineLayer, 100, 400, 300, 500);   // its ray passes x=500 at y=600
+            Use<MapExtent>();
+            string message = null;
+            Answer(box => { message = box.Text; Press(box, "OK"); });
+
+            Click(500, 200);
+            Click(300, 500);
+
+            Assert.Equal("系统提示！", message);   // 不相交,无法延伸
+            var v = Vertices(Features(Host.LineLayer).Single(f => f.OID == line.OID));
+            Assert.Equal(2, v.Length);
+            Near(300, 500, v[1]);
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using System.Linq;
+using IXVOTEC.TELVOZO.EditorCommandLib;
+using Xunit;
+
+namespace EditorCommandLib.Tests
+{
+    public class MapTrimTests : EditorTestBase
+    {
+        [Fact]
+        public void ClickCuttingLineThenThePartBeyondItCutsThatPartOff()
+        {
+            AddFeature(Host.LineLayer, 500, 100, 500, 900);            // cutting line
+            var line = AddFeature(Host.LineLayer, 100, 500, 900, 500);  // crossing line
+            Use<MapTrim>();
+            Answer(confirm => Press(confirm, "Yes"));
+
+            Click(500, 200);
+            Click(800, 501);   // the part right of x=500
+
+            var v = Vertices(Features(Host.LineLayer).Single(f => f.OID == line.OID));
+            Assert.Equal(2, v.Length);
+            Near(100, 500, v[0]);
+            Near(500, 500, v[1]);
+        }
+    }
+}

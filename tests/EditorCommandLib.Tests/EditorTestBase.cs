@@ -8,6 +8,9 @@ using ESRI.ArcGIS.Geometry;
 using IXVOTEC.TELVOZO.EditorFramework;
 using IXVOTEC.TELVOZO.EditorHost;
 
+// One WinForms UI at a time: Answer() looks through the process-wide Application.OpenForms.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace EditorCommandLib.Tests
 {
     /// <summary>

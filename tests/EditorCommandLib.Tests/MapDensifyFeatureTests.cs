@@ -39,7 +39,7 @@ namespace EditorCommandLib.Tests
                 var timer = new Timer { Interval = 50 };
                 timer.Tick += (s, e) =>
                 {
-                    Form box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f != dlg && f != Host && f.Visible);
+                    Form box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f != dlg && f != Host && f.Visible && f.Modal);
                     if (box == null) return;
                     timer.Stop();
                     warned = true;
@@ -48,6 +48,7 @@ namespace EditorCommandLib.Tests
                 timer.Start();
                 Press(dlg, "确定");
                 stillOpen = dlg.Visible && dlg.DialogResult == DialogResult.None;
+                timer.Dispose();
                 Press(dlg, "取消");
             });
 

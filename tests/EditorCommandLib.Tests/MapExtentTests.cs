@@ -1,4 +1,6 @@
 using System.Linq;
+using ESRI.ArcGIS.Geodatabase;
+using ESRI.ArcGIS.Geometry;
 using IXVOTEC.TELVOZO.EditorCommandLib;
 using Xunit;
 
@@ -6,6 +8,13 @@ namespace EditorCommandLib.Tests
 {
     public class MapExtentTests : EditorTestBase
     {
+        private IFeature StoredAt(double x, double y)
+        {
+            IPoint p = new PointClass();
+            p.PutCoords(x, y);
+            return CommonUtil.FindFeatureByLayer(1, Host.MapControl.ActiveView, p, Host.LineLayer);
+        }
+
         [Fact]
         public void ClickTargetThenLineEndExtendsThatEndToTheTarget()
         {
@@ -25,6 +34,9 @@ namespace EditorCommandLib.Tests
             Near(100, 400, v[1]);
             Near(300, 500, v[2]);
             Near(500, 600, v[3]);
+            // stored: a spatial search finds the line on both new segments
+            Assert.Equal(line.OID, StoredAt(75, 387.5).OID);
+            Assert.Equal(line.OID, StoredAt(400, 550).OID);
         }
 
         [Fact]

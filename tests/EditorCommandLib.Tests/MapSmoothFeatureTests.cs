@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Windows.Forms;
 using ESRI.ArcGIS.Geometry;
 using IXVOTEC.TELVOZO.EditorCommandLib;
 using Xunit;

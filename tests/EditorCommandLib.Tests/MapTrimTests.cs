@@ -1,4 +1,5 @@
 using System.Linq;
+using ESRI.ArcGIS.Geometry;
 using IXVOTEC.TELVOZO.EditorCommandLib;
 using Xunit;
 
@@ -21,6 +22,9 @@ namespace EditorCommandLib.Tests
             Assert.Equal(2, v.Length);
             Near(100, 500, v[0]);
             Near(500, 500, v[1]);
+            IPoint cut = new PointClass();
+            cut.PutCoords(800, 500);
+            Assert.Null(CommonUtil.FindFeatureByLayer(1, Host.MapControl.ActiveView, cut, Host.LineLayer));   // stored
         }
     }
 }

@@ -214,7 +214,7 @@ namespace ESRI.ArcGIS.Geodatabase
         {
             ISpatialFilter spatial = filter as ISpatialFilter;
             List<IFeature> found = Rows.Where(r => r.StoredShape != null && !r.StoredShape.IsEmpty
-                && (spatial == null || spatial.Geometry == null || Intersects(r.StoredShape, spatial.Geometry))).ToList<IFeature>();
+                && (spatial == null || spatial.Geometry == null || Intersects(r.StoredShape, spatial.Geometry))).Select(r => r.Fetch()).ToList<IFeature>();
             return new FeatureCursor(found);
         }
 
@@ -231,21 +231,36 @@ namespace ESRI.ArcGIS.Geodatabase
         }
     }
 
-    /// <summary>A row: values set on it are kept by Store; a created row has null values until stored.</summary>
+    /// <summary>A row: values set on it are kept by Store; a created row has null values until stored.
+    /// A cursor hands out a new object per row with the stored values (a non-recycling cursor).</summary>
     internal class Feature : IFeature
     {
         private readonly FeatureClass m_Class;
         private readonly object[] m_Values;
+        private readonly Feature m_Row;
+        private object[] m_StoredValues;
         internal IGeometry StoredShape;
 
         internal Feature(FeatureClass featureClass, int oid)
         {
             m_Class = featureClass;
+            m_Row = this;
             OID = oid;
             m_Values = new object[featureClass.Fields.FieldCount];
             int oidIndex = featureClass.Fields.FindField("OBJECTID");
             if (oidIndex >= 0) m_Values[oidIndex] = oid;
         }
+
+        private Feature(Feature row)
+        {
+            m_Class = row.m_Class;
+            m_Row = row;
+            OID = row.OID;
+            m_Values = (object[])row.m_StoredValues.Clone();
+            Shape = row.StoredShape;
+        }
+
+        internal Feature Fetch() { return new Feature(this); }
 
         public int OID { get; private set; }
         public IFields Fields { get { return m_Class.Fields; } }
@@ -277,12 +292,13 @@ namespace ESRI.ArcGIS.Geodatabase
 
         public void Store()
         {
-            StoredShape = ShapeCopy;
+            m_Row.m_StoredValues = (object[])m_Values.Clone();
+            m_Row.StoredShape = ShapeCopy;
         }
 
         public void Delete()
         {
-            m_Class.Rows.Remove(this);
+            m_Class.Rows.Remove(m_Row);
         }
     }
 

@@ -1,0 +1,56 @@
+using System.Linq;
+using IXVOTEC.TELVOZO.EditorCommandLib;
+using Xunit;
+
+namespace EditorCommandLib.Tests
+{
+    public class MapDrawPolylineTests : EditorTestBase
+    {
+        [Fact]
+        public void DrawThenDragVertexAndLineInsertDeleteNodeBreakAndDelete()
+        {
+            var tool = Use<MapDrawPolyline>();
+            Click(100, 100);
+            Click(300, 100);
+            DblClick(500, 100);
+            var v = Vertices(Features(Host.LineLayer).Single());
+            Assert.Equal(3, v.Length);
+            Near(100, 100, v[0]); Near(300, 100, v[1]); Near(500, 100, v[2]);
+
+            Move(300, 100);                        // over vertex 1: drag it
+            Down(300, 100); Move(300, 300, 1); Up(300, 300);
+            v = Vertices(Features(Host.LineLayer).Single());
+            Near(300, 300, v[1]);
+
+            Move(200, 200);                        // on the first segment: drag the line
+            Down(200, 200); Move(250, 150, 1); Up(250, 150);
+            var moved = Vertices(Features(Host.LineLayer).Single());
+            for (int i = 0; i < 3; i++) { Assert.InRange(moved[i].X - v[i].X, 48, 52); Assert.InRange(moved[i].Y - v[i].Y, -52, -48); }
+
+            Move(450, 150);                        // right click on the second segment, 插入节点
+            Up(450, 150, 2);
+            Menu(tool, "mnuAddNode");
+            v = Vertices(Features(Host.LineLayer).Single());
+            Assert.Equal(4, v.Length);
+            Near(450, 150, v[2]);
+
+            Move(moved[1].X, moved[1].Y);          // over vertex 1, 删除节点
+            Menu(tool, "mnuDeleteNode");
+            v = Vertices(Features(Host.LineLayer).Single());
+            Assert.Equal(3, v.Length);
+            Near(450, 150, v[1]);
+
+            Move(450, 150);                        // over the middle vertex, 打断图元 (Yes)
+            Answer(f => Press(f, "Yes"));
+            Menu(tool, "mnuBreakFeature");
+            var parts = Features(Host.LineLayer).Select(Vertices).ToArray();
+            Assert.Equal(2, parts.Length);
+            Assert.All(parts, p => Assert.Equal(2, p.Length));
+            Near(450, 150, parts[0][1]); Near(450, 150, parts[1][0]);
+
+            Menu(tool, "mnuDeleteFeature");        // deletes the tool's feature: the first part
+            var left = Features(Host.LineLayer).Single();
+            Near(450, 150, Vertices(left)[0]);
+        }
+    }
+}

@@ -214,7 +214,8 @@ namespace ESRI.ArcGIS.Geodatabase
         {
             ISpatialFilter spatial = filter as ISpatialFilter;
             List<IFeature> found = Rows.Where(r => r.StoredShape != null && !r.StoredShape.IsEmpty
-                && (spatial == null || spatial.Geometry == null || Intersects(r.StoredShape, spatial.Geometry))).Select(r => r.Fetch()).ToList<IFeature>();
+                && (spatial == null || spatial.Geometry == null || Intersects(r.StoredShape, spatial.Geometry)))
+                .Select(r => (IFeature)r.Snapshot()).ToList();
             return new FeatureCursor(found);
         }
 
@@ -231,36 +232,21 @@ namespace ESRI.ArcGIS.Geodatabase
         }
     }
 
-    /// <summary>A row: values set on it are kept by Store; a created row has null values until stored.
-    /// A cursor hands out a new object per row with the stored values (a non-recycling cursor).</summary>
+    /// <summary>A row: values set on it are kept by Store; a created row has null values until stored.</summary>
     internal class Feature : IFeature
     {
         private readonly FeatureClass m_Class;
         private readonly object[] m_Values;
-        private readonly Feature m_Row;
-        private object[] m_StoredValues;
         internal IGeometry StoredShape;
 
         internal Feature(FeatureClass featureClass, int oid)
         {
             m_Class = featureClass;
-            m_Row = this;
             OID = oid;
             m_Values = new object[featureClass.Fields.FieldCount];
             int oidIndex = featureClass.Fields.FindField("OBJECTID");
             if (oidIndex >= 0) m_Values[oidIndex] = oid;
         }
-
-        private Feature(Feature row)
-        {
-            m_Class = row.m_Class;
-            m_Row = row;
-            OID = row.OID;
-            m_Values = (object[])row.m_StoredValues.Clone();
-            Shape = row.StoredShape;
-        }
-
-        internal Feature Fetch() { return new Feature(this); }
 
         public int OID { get; private set; }
         public IFields Fields { get { return m_Class.Fields; } }
@@ -290,15 +276,36 @@ namespace ESRI.ArcGIS.Geodatabase
             else m_Values[Index] = Value;
         }
 
+        /// <summary>A fresh row object, as a search reads it: the stored shape, not unstored changes.</summary>
+        internal Feature Snapshot()
+        {
+            Feature copy = new Feature(m_Class, OID);
+            Array.Copy(m_Values, copy.m_Values, m_Values.Length);
+            copy.Shape = StoredShape;
+            copy.StoredShape = StoredShape;
+            return copy;
+        }
+
         public void Store()
         {
-            m_Row.m_StoredValues = (object[])m_Values.Clone();
-            m_Row.StoredShape = ShapeCopy;
+            StoredShape = ShapeCopy;
+            Feature row = m_Class.Rows.Find(r => r.OID == OID);
+            if (row != null && row != this)
+            {
+                Array.Copy(m_Values, row.m_Values, m_Values.Length);
+                row.StoredShape = StoredShape;
+            }
         }
 
         public void Delete()
         {
-            m_Class.Rows.Remove(m_Row);
+            m_Class.Rows.RemoveAll(r => r.OID == OID);
+        }
+
+        /// <summary>The row as stored now; null once deleted.</summary>
+        internal Feature StoredRow
+        {
+            get { return m_Class.Rows.Find(r => r.OID == OID); }
         }
     }
 

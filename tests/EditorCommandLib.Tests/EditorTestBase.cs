@@ -8,6 +8,9 @@ using ESRI.ArcGIS.Geometry;
 using IXVOTEC.TELVOZO.EditorFramework;
 using IXVOTEC.TELVOZO.EditorHost;
 
+// WinForms under Mono is not thread-safe: test classes must not run their hosts on parallel threads.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace EditorCommandLib.Tests
 {
     /// <summary>

@@ -8,7 +8,7 @@ using ESRI.ArcGIS.Geometry;
 using IXVOTEC.TELVOZO.EditorFramework;
 using IXVOTEC.TELVOZO.EditorHost;
 
-// One WinForms UI at a time: Answer() looks through the process-wide Application.OpenForms.
+// One WinForms UI at a time: Mono's WinForms is not thread-safe, and Answer() looks through the process-wide Application.OpenForms.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace EditorCommandLib.Tests

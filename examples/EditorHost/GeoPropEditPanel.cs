@@ -15,6 +15,7 @@ namespace IXVOTEC.TELVOZO.EditorHost
         public readonly TextBox TxtIndex = new TextBox(), TxtX = new TextBox(), TxtY = new TextBox(), TxtZ = new TextBox(),
             TxtLength = new TextBox(), TxtGrade = new TextBox(), TxtAzimuth = new TextBox(), TxtWarp = new TextBox();
         private IFeature m_CurFeature;
+        private int m_ButtonCount;
 
         public event GeoPropVertexNodeDele OnGeoPropModifyVertxNode;
         public event GeoPropVertexNodeDele OnGeoPropInsertVertexNode;
@@ -66,7 +67,7 @@ namespace IXVOTEC.TELVOZO.EditorHost
 
         private void AddButton(string strText, Action pClick)
         {
-            int i = Controls.Count - 17;
+            int i = m_ButtonCount++;
             Button pButton = new Button { Text = strText, Name = "Btn" + i };
             pButton.SetBounds(4 + (i % 3) * 98, 380 + (i / 3) * 30, 94, 26);
             pButton.Click += (s, e) => { pClick(); RefreshVertices(); };

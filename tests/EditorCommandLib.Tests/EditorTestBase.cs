@@ -30,6 +30,9 @@ namespace EditorCommandLib.Tests
         {
             Host.Close();
             Host.Dispose();
+            // Mono's libgdiplus is not thread-safe: finalize the drawing objects now, while no window is painting
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
         }
 
         /// <summary>Picks the tool on the toolbar.</summary>
@@ -133,10 +136,16 @@ namespace EditorCommandLib.Tests
             timer.Start();
         }
 
-        /// <summary>Clicks the dialog's button with the given text.</summary>
+        /// <summary>Clicks the dialog's button with the given text, once the dialog is shown far enough to take clicks.</summary>
         protected static void Press(Form dialog, string text)
         {
-            All(dialog).OfType<Button>().First(b => b.Text.Replace("&", "") == text).PerformClick();
+            Button button = All(dialog).OfType<Button>().First(b => b.Text.Replace("&", "") == text);
+            for (int i = 0; i < 250 && !button.CanSelect; i++)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            button.PerformClick();
         }
 
         protected static System.Collections.Generic.IEnumerable<Control> All(Control parent)

@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using IXVOTEC.TELVOZO.SubSystemManager;
 
 namespace IXVOTEC.TELVOZO.EditorHost
 {
@@ -9,6 +10,8 @@ namespace IXVOTEC.TELVOZO.EditorHost
         private static void Main()
         {
             Application.EnableVisualStyles();
+            //工具抛出的异常写入日志，窗口继续运行
+            Application.ThreadException += (sender, e) => EventLoggerFactory.GetLoggerFactory().FirstEventLogger.LogEvent(e.Exception);
             Application.Run(new FrmEditorHost());
         }
     }

@@ -212,6 +212,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
         {
             try
             {
+                CommonUtil.PrintPreviewGeometry(m_pFeature.ShapeCopy);
             }
             catch (Exception)
             {

@@ -1,4 +1,7 @@
+using System.Drawing;
+using System.Drawing.Printing;
 using System.Linq;
+using System.Windows.Forms;
 using IXVOTEC.TELVOZO.EditorCommandLib;
 using Xunit;
 
@@ -51,6 +54,34 @@ namespace EditorCommandLib.Tests
             Menu(tool, "mnuDeleteFeature");        // deletes the tool's feature: the first part
             var left = Features(Host.LineLayer).Single();
             Near(450, 150, Vertices(left)[0]);
+        }
+
+        [Fact]
+        public void PrintPreviewDrawsTheCurrentLineOnThePageWithYUp()
+        {
+            var tool = Use<MapDrawPolyline>();
+            Click(100, 100);
+            Click(300, 300);
+            DblClick(500, 100);
+            Bitmap page = null;
+            Answer(f =>                            // the preview's page, as the dialog shows it; then close it
+            {
+                var controller = new PreviewPrintController();
+                PrintDocument document = ((PrintPreviewDialog)f).Document;
+                document.PrintController = controller;
+                document.Print();
+                page = (Bitmap)controller.GetPreviewPageInfo()[0].Image;
+                f.Close();
+            });
+            Menu(tool, "mnuPreviewGeometry");      // 打印预览线图元
+            Assert.NotNull(page);
+            var ink = (from x in Enumerable.Range(0, page.Width) from y in Enumerable.Range(0, page.Height)
+                       let c = page.GetPixel(x, y) where c.A > 128 && c.GetBrightness() < 0.5f select new Point(x, y)).ToList();
+            Assert.NotEmpty(ink);
+            int left = ink.Min(p => p.X), right = ink.Max(p => p.X), top = ink.Min(p => p.Y), bottom = ink.Max(p => p.Y);
+            Assert.InRange((right - left) / (double)(bottom - top), 1.9, 2.1);     // the 400 x 200 envelope, to scale,
+            Assert.InRange(left, 99, 101); Assert.InRange(page.Width - right, 99, 101);   // fit to the 1-inch margins
+            Assert.InRange(ink.First(p => p.Y == top).X, (left + right) / 2 - 5, (left + right) / 2 + 5);  // the apex (300, 300) is on top
         }
     }
 }

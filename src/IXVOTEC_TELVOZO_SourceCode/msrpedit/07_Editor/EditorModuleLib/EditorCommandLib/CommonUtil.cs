@@ -301,6 +301,33 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
         }
 
         ///  <summary>
+        ///  打印预览几何图形:按顶点连线绘制，外接矩形缩放到页面边距范围内(Y轴向上)
+        ///  </summary>
+        ///  <param name="pGeometry">几何图形</param>
+        public static void PrintPreviewGeometry(IGeometry pGeometry)
+        {
+            IPointCollection pPointColl = (IPointCollection)pGeometry;
+            IEnvelope pEnvelope = pGeometry.Envelope;
+            System.Drawing.Printing.PrintDocument pPrintDoc = new System.Drawing.Printing.PrintDocument();
+            pPrintDoc.PrintPage += delegate(object sender, System.Drawing.Printing.PrintPageEventArgs e)
+            {
+                Rectangle pBounds = e.MarginBounds;
+                double dScale = Math.Min(pBounds.Width / pEnvelope.Width, pBounds.Height / pEnvelope.Height);
+                PointF[] pPagePoints = new PointF[pPointColl.PointCount];
+                for (int i = 0; i < pPointColl.PointCount; i++)
+                {
+                    IPoint pPoint = pPointColl.get_Point(i);
+                    pPagePoints[i] = new PointF((float)(pBounds.Left + (pPoint.X - pEnvelope.XMin) * dScale),
+                        (float)(pBounds.Bottom - (pPoint.Y - pEnvelope.YMin) * dScale));
+                }
+                e.Graphics.DrawLines(Pens.Black, pPagePoints);
+            };
+            PrintPreviewDialog pPreviewDialog = new PrintPreviewDialog();
+            pPreviewDialog.Document = pPrintDoc;
+            pPreviewDialog.ShowDialog();
+        }
+
+        ///  <summary>
         ///  从一个图层中查询离坐标点最近的联通查询范围内的要素 
         ///  </summary>   
         ///  <param name="SEARCHTOL">查询范围的外接矩形拉伸的倍数</param>   

@@ -30,6 +30,8 @@ namespace IXVOTEC.TELVOZO.EditorHost
             Text = "矿图编辑";
             Width = 1100;
             Height = 760;
+            Controls.Add(MapControl);
+            MapControl.CreateControl();
 
             //内存工作区及三个图层
             IWorkspaceFactory pFactory = new InMemoryWorkspaceFactoryClass();
@@ -54,7 +56,6 @@ namespace IXVOTEC.TELVOZO.EditorHost
             pStatus.Items.Add(m_StatusLabel);
             MapControl.Dock = DockStyle.Fill;
             PropertyPanel.Dock = DockStyle.Right;
-            Controls.Add(MapControl);
             Controls.Add(PropertyPanel);
             Controls.Add(pToolbar);
             Controls.Add(pStatus);

@@ -36,6 +36,7 @@ namespace IXVOTEC.TELVOZO.EditorHost
             VertexList.View = View.Details;
             VertexList.FullRowSelect = true;
             VertexList.HideSelection = false;
+            VertexList.MultiSelect = false;
             VertexList.SetBounds(4, 4, 292, 260);
             foreach (string strColumn in new[] { "序号", "X", "Y", "Z" }) VertexList.Columns.Add(strColumn, 70);
             VertexList.SelectedIndexChanged += (s, e) => FillInputs();

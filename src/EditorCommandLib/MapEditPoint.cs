@@ -227,7 +227,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 //如果拖动状态不等于可拖动或者不允许编辑则不允许编辑该图层
                 case LayerEditType.ONLY_MODIFY_COORD:
                 case LayerEditType.CAN_NOT_EDIT:
-                    MessageBox.Show("当前编辑图层不允许修改图元!", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);//产品名称没有的时候重写函数.
+                    if (this.m_CurEditorBus.EditorHelpUIList.Count > 0) this.m_CurEditorBus.EditorHelpUIList[0].OperateResultMsg = "当前编辑图层不允许修改图元";
                     break;
                 default:
                     if (this.m_pFeature == null || !this.m_LayerCanBeEditedControl.IsInputFeatureCanBeEdited(this.m_pFeature))

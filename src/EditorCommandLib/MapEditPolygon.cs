@@ -262,7 +262,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             }
             catch (Exception ex)
             {
-                base.CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StartEditOperation();
+                base.CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.AbortEditOperation();
                 System.Windows.Forms.MessageBox.Show("在" + this.Caption + "过程中发生错误:" + ex.Message + ",请重试", System.Windows.Forms.Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }
         }
@@ -727,7 +727,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 pExpEnv.Expand(dblVertexSize, dblVertexSize, false);
             IPoint endpoint = pPointCol.get_Point(m_lngSegIndex);
             pPointCol.RemovePoints(m_lngSegIndex, 1);
-            pPointCol.UpdatePoint(0, pPointCol.get_Point(0));
+            pPointCol.UpdatePoint(pPointCol.PointCount - 1, pPointCol.get_Point(0));
             IPolygon pPoly = pPointCol as IPolygon;
             m_pFeature.Shape = pPoly as IGeometry;
             base.CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StartEditOperation();

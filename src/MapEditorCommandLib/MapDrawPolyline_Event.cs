@@ -790,12 +790,16 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                             pNewFeature.Shape = pOutPolyline as IGeometry;
 
                             m_CurEditedFeature = pNewFeature;
+                            m_pFeature = pNewFeature;
 
                             CommonUtil.SetFeatureDefaultValue(pNewFeature);
 
                             pNewFeature.Store();
 
                             CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StopEditOperation();
+
+                            CommonUtil.DrawVertex(m_pActiveView, pOutPolyline);
+                            m_pMap.SelectFeature(pCurEditorLayer as ILayer, pNewFeature);
 
                             #region 定点刷新编辑图元区域
                             IEnvelope pEnvelope = new EnvelopeClass();
@@ -806,8 +810,11 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                                 pEnvelope.Expand(dExpandLayerRefreshArea, dExpandLayerRefreshArea, false);
                             else
                                 pEnvelope.Expand(dExpandVertexMapSize, dExpandVertexMapSize, false);
-                            this.m_pActiveView.PartialRefresh(esriViewDrawPhase.esriViewGraphics, null, pEnvelope); 
+                            this.m_pActiveView.PartialRefresh(esriViewDrawPhase.esriViewGeography, null, pEnvelope); 
                             #endregion
+
+                            if (OnFeatureCreated != null) this.OnFeatureCreated(pNewFeature);
+                            if (OnEditedFeatureChanged != null) OnEditedFeatureChanged(pNewFeature, null);
                         }
                     }
                 }

@@ -193,6 +193,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                         {
                             //如果是第二次点击要剪切的线了
                             this.m_IndexPointArr.Clear();
+                            this.m_InsertPointArr.RemoveAll();
 
                             this.m_SourcePLine = (IPolyline)vSourceEle.Geometry;
 

@@ -39,6 +39,7 @@ namespace ESRI.ArcGIS.Geodatabase
         bool IsBeingEdited();
         void StartEditOperation();
         void StopEditOperation();
+        void AbortEditOperation();
     }
 
     public interface IGeometryDef
@@ -135,11 +136,15 @@ namespace ESRI.ArcGIS.Geodatabase
     internal class Workspace : IWorkspace, IFeatureWorkspace, IWorkspaceEdit
     {
         private bool m_IsBeingEdited;
+        private readonly List<FeatureClass> m_Classes = new List<FeatureClass>();
+        private Dictionary<FeatureClass, List<Feature>> m_RowsAtOperationStart;
 
         public IFeatureClass CreateFeatureClass(string Name, IFields Fields, UID CLSID, UID EXTCLSID,
             esriFeatureType FeatureType, string ShapeFieldName, string ConfigKeyword)
         {
-            return new FeatureClass(Fields, ShapeFieldName);
+            FeatureClass featureClass = new FeatureClass(Fields, ShapeFieldName);
+            m_Classes.Add(featureClass);
+            return featureClass;
         }
 
         public void StartEditing(bool withUndoRedo) { m_IsBeingEdited = true; }
@@ -149,9 +154,22 @@ namespace ESRI.ArcGIS.Geodatabase
         public void StartEditOperation()
         {
             if (!m_IsBeingEdited) throw new InvalidOperationException("The workspace is not being edited.");
+            m_RowsAtOperationStart = m_Classes.ToDictionary(c => c, c => c.Rows.Select(r => r.Snapshot()).ToList());
         }
 
-        public void StopEditOperation() { }
+        public void StopEditOperation() { m_RowsAtOperationStart = null; }
+
+        /// <summary>Puts back the rows as they were stored when the operation started.</summary>
+        public void AbortEditOperation()
+        {
+            if (m_RowsAtOperationStart == null) return;
+            foreach (KeyValuePair<FeatureClass, List<Feature>> rows in m_RowsAtOperationStart)
+            {
+                rows.Key.Rows.Clear();
+                rows.Key.Rows.AddRange(rows.Value);
+            }
+            m_RowsAtOperationStart = null;
+        }
     }
 
     public class GeometryDefClass : IGeometryDefEdit

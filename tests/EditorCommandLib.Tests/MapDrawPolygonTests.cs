@@ -56,5 +56,30 @@ namespace EditorCommandLib.Tests
             Menu(tool, "mnuDeleteFeature");
             AssertRing(Features(Host.PolygonLayer).Single(), 100, 600, 300, 600, 200, 800);
         }
+
+        [Fact]
+        public void ClickJustOutsideTheCurrentPolygonStartsANewOneAndLeavesTheCurrentOneAlone()
+        {
+            Use<MapDrawPolygon>();
+            Click(100, 100);
+            Click(400, 100);
+            Click(400, 400);
+            DblClick(100, 400);
+
+            Move(402, 250);                        // within the tolerance of the current polygon's edge
+            Click(402, 250);
+            Click(600, 250);
+            Click(600, 400);
+            DblClick(450, 450);
+            Move(500, 350);                        // right click inside the new polygon, then a left click there
+            Up(500, 350, 2);
+            Move(500, 350);
+            Click(500, 350);
+
+            var polygons = Features(Host.PolygonLayer);
+            Assert.Equal(2, polygons.Length);
+            AssertRing(polygons[0], 100, 100, 400, 100, 400, 400, 100, 400);
+            AssertRing(polygons[1], 402, 250, 600, 250, 600, 400, 450, 450);
+        }
     }
 }

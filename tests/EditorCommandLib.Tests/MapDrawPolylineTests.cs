@@ -57,6 +57,20 @@ namespace EditorCommandLib.Tests
         }
 
         [Fact]
+        public void EnterEndsTheLineAsADoubleClickDoesAndMakesItTheCurrentFeature()
+        {
+            Use<MapDrawPolyline>();
+            Click(100, 100);
+            Click(300, 300);
+            Click(500, 100);
+            Key(Keys.Enter);
+            Assert.Equal(3, Vertices(Features(Host.LineLayer).Single()).Length);
+            Assert.Equal(3, Host.PropertyPanel.VertexList.Items.Count);   // the created event reached the panel
+            Key(Keys.Delete);
+            Assert.Empty(Features(Host.LineLayer));
+        }
+
+        [Fact]
         public void PrintPreviewDrawsTheCurrentLineOnThePageWithYUp()
         {
             var tool = Use<MapDrawPolyline>();

@@ -28,6 +28,31 @@ namespace EditorCommandLib.Tests
             Assert.Empty(Features(Host.PointLayer));
         }
 
+        [Fact]
+        public void OnALayerThatCannotBeEditedOnlyThePressWarnsNotTheMouseMoves()
+        {
+            AddFeature(Host.PointLayer, 100, 200);
+            Use<MapEditPoint>();
+            Host.WorkspaceEdit.StopEditing(false);
+            var texts = new System.Collections.Generic.List<string>();
+            var timer = new Timer { Interval = 50 };   // answers every message box, as a user would
+            timer.Tick += (s, e) =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != Host && f.Visible && f.Modal);
+                if (box == null) return;
+                timer.Stop();
+                texts.Add(MapDrawArcTests.MessageText(box));
+                Press(box, "OK");
+                timer.Start();
+            };
+            timer.Start();
+            Move(300, 300);
+            Move(310, 300);
+            Click(100, 200);
+            timer.Dispose();
+            Assert.Equal(new[] { "当前图层不能修改图元!" }, texts);
+        }
+
         // Two points within the tolerance: the list dialog picks one (OK) or none (Cancel); Delete then removes the pick.
         [Theory]
         [InlineData(1, "确定", 1)]

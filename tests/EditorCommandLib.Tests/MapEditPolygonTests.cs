@@ -40,6 +40,18 @@ namespace EditorCommandLib.Tests
             Assert.Empty(Features(Host.PolygonLayer));
         }
 
+        [Fact]
+        public void VertexUnderTheMouseIsTheOneThePanelShows()
+        {
+            AddFeature(Host.PolygonLayer, 100, 100, 100, 400, 400, 400, 400, 100);
+            Use<MapEditPolygon>();
+            Click(250, 250);
+            Move(100, 100);
+            Move(400, 400);
+            Assert.Equal("2", Host.PropertyPanel.TxtIndex.Text);
+            Assert.Equal("400", Host.PropertyPanel.TxtX.Text);
+        }
+
         /// <summary>Both polygon tools refuse 删除节点 once the ring holds three points (closing point included).</summary>
         [Theory]
         [InlineData(false)]

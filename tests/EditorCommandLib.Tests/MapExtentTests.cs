@@ -40,6 +40,21 @@ namespace EditorCommandLib.Tests
         }
 
         [Fact]
+        public void RayMeetingTheTargetAtItsEndVertexExtendsToIt()
+        {
+            AddFeature(Host.LineLayer, 500, 100, 500, 500);   // target: its From vertex on the ray
+            var line = AddFeature(Host.LineLayer, 100, 100, 300, 100);
+            Use<MapExtent>();
+
+            Click(500, 300);
+            Click(300, 100);
+
+            var v = Vertices(Features(Host.LineLayer).Single(f => f.OID == line.OID));
+            Assert.Equal(3, v.Length);
+            Near(500, 100, v[2]);
+        }
+
+        [Fact]
         public void LinesThatNeverCrossChangeNothing()
         {
             AddFeature(Host.LineLayer, 500, 100, 500, 300);

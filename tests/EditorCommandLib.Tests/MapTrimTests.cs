@@ -25,6 +25,16 @@ namespace EditorCommandLib.Tests
             IPoint cut = new PointClass();
             cut.PutCoords(800, 500);
             Assert.Null(CommonUtil.FindFeatureByLayer(1, Host.MapControl.ActiveView, cut, Host.LineLayer));   // stored
+
+            // a second trim with the tool cuts at its own crossing, not the first one's
+            AddFeature(Host.LineLayer, 300, 100, 300, 400);
+            var second = AddFeature(Host.LineLayer, 100, 300, 900, 300);
+            Answer(confirm => Press(confirm, "Yes"));
+            Click(300, 200);
+            Click(800, 301);
+            v = Vertices(Features(Host.LineLayer).Single(f => f.OID == second.OID));
+            Assert.Equal(2, v.Length);
+            Near(300, 300, v[1]);
         }
     }
 }

@@ -181,7 +181,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                     m_pPolygonMovePF.Display = m_pScreenDisplay;
                     m_pPolygonMovePF.Start(pPolygon, m_lngSegIndex, pPoint);
                 }
-                else if (m_pFeature != null && m_IsCanMove && (button == 1) && !m_IsRightButtonDown)//单击线或者点-整体移动
+                else if (m_pFeature != null && m_IsCanMove && !m_IsInTol && (button == 1) && !m_IsRightButtonDown)//单击线或者点-整体移动
                 {
                     m_pDisplayFeedback = new MovePolygonFeedbackClass();
                     m_pDisplayFeedback.Display = m_pScreenDisplay;
@@ -233,7 +233,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             }
             catch (Exception ex)
             {
-                CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StartEditOperation();
+                CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.AbortEditOperation();
                 System.Windows.Forms.MessageBox.Show("在" + Caption + "过程中发生错误:" + ex.Message + ",请重试", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
 
@@ -542,6 +542,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             }
             catch (Exception ex)
             {
+                CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.AbortEditOperation();
+                System.Windows.Forms.MessageBox.Show("在" + Caption + "过程中发生错误:" + ex.Message + ",请重试", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
         }
         public override void OnKeyDown(int keyCode, int shift)
@@ -579,12 +581,15 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                             IFeature inputFeature = inputlayer.FeatureClass.CreateFeature();
                             inputFeature.Shape = polygon;
                             m_CurEditedFeature = inputFeature;
+                            m_pFeature = inputFeature;
 
                             //对要素的各字段赋值
                             CommonUtil.SetFeatureDefaultValue(inputFeature);
 
                             inputFeature.Store();
                             CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StopEditOperation();
+                            CommonUtil.DrawVertex(m_pActiveView, polygon);
+                            m_pMap.SelectFeature(inputlayer, inputFeature);
 
                             //设置重绘的范围
                             IEnvelope pEnvelope = new EnvelopeClass();
@@ -648,6 +653,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             }
             catch (Exception ex)
             {
+                CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.AbortEditOperation();
+                System.Windows.Forms.MessageBox.Show("在" + Caption + "过程中发生错误:" + ex.Message + ",请重试", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
         }
 
@@ -862,7 +869,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
                 IPoint deleteVertex = pPointsCol.get_Point(m_lngSegIndex);
                 pPointsCol.RemovePoints(m_lngSegIndex, 1);
-                pPointsCol.UpdatePoint(0, pPointsCol.get_Point(0));
+                pPointsCol.UpdatePoint(pPointsCol.PointCount - 1, pPointsCol.get_Point(0));
                 IPolygon MyPolygon = (IPolygon)pPointsCol;
                 m_pFeature.Shape = MyPolygon;
                 CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StartEditOperation();

@@ -170,6 +170,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             }
             catch (Exception ex)
             {
+                CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.AbortEditOperation();
+                this.m_pNewBzCurveFeedback = null;
                 EventLoggerFactory.GetLoggerFactory().FirstEventLogger.LogEvent(ex);
             }
         }
@@ -231,6 +233,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             }
             catch (Exception ex)
             {
+                CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.AbortEditOperation();
+                this.m_pNewBzCurveFeedback = null;
                 EventLoggerFactory.GetLoggerFactory().FirstEventLogger.LogEvent(ex);
                 return;
             }

@@ -240,7 +240,9 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                             }
                             catch (Exception ex)
                             {
+                                m_CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.AbortEditOperation();
                                 EventLoggerFactory.GetLoggerFactory().FirstEventLogger.LogEvent(ex);
+                                MessageBox.Show("在" + Caption + "过程中发生错误:" + ex.Message + ",请重试", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             }
                         }
                     }

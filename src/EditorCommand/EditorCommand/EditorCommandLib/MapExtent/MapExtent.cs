@@ -196,6 +196,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                             }
                             catch (Exception er)
                             {
+                                m_CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.AbortEditOperation();
                                 MessageBox.Show(er.ToString());
                             }
                         }
@@ -332,8 +333,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             int iPartIndex;
             int iSegmentIndex;
             pCrossLine.SplitAtPoint(pPnt, true, false, out bRightSide, out iPartIndex, out iSegmentIndex);
-            pPnt1 = pPntCollection.get_Point(iSegmentIndex - 1);
-            pPnt2 = pPntCollection.get_Point(iSegmentIndex + 1);
+            pPnt1 = pPntCollection.get_Point(Math.Max(iSegmentIndex - 1, 0));
+            pPnt2 = pPntCollection.get_Point(Math.Min(iSegmentIndex + 1, pPntCollection.PointCount - 1));
             double LineHeight = pPnt2.Z - pPnt1.Z;
             double LineLen = Math.Sqrt(Math.Pow((pPnt1.X - pPnt2.X), 2) + Math.Pow((pPnt1.Y - pPnt2.Y), 2));
             double TanValue = Math.Abs(LineHeight) / LineLen;

@@ -24,7 +24,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
         public MapDensifyFeature()
         {
-            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.Line;
+            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.POLYLINELAYER;
         }
 
         #region 事件处理 ------------------------------------------------
@@ -100,8 +100,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
         {
             switch (m_LayerCanBeEditedControl.LayerEditTypeValue)
             {
-                case LayerEditType.FilterEdit:
-                case LayerEditType.ForbidEdit:
+                case LayerEditType.Normal:
+                case LayerEditType.LayerNull:
                     MessageBox.Show("当前编辑图层不允许修改图元!", "系统提示", MessageBoxButtons.OK);
                     break;
                 default:

@@ -46,7 +46,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
         public MapDrawArc()
             : base()
         {
-            this.m_SupportFeatLayerType = EnumAllowEditFeatLayerType.LineLayer;
+            this.m_SupportFeatLayerType = EnumAllowEditFeatLayerType.POLYLINELAYER;
 
             m_frmPointCoor.OKBUTTON.Click += new EventHandler(OKBUTTON_Click);
         }
@@ -206,8 +206,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             {
                 switch (m_LayerCanBeEditedControl.LayerEditTypeValue)
                 {
-                    case LayerEditType.None:
-                    case LayerEditType.CannotCreateFeature:
+                    case LayerEditType.Normal:
+                    case LayerEditType.LayerNull:
 
                         if (m_CurEditorBus.EditorHelpUIList.Count > 0)
                             this.m_CurEditorBus.EditorHelpUIList[0].OperateResultMsg = "当前图层不能新建图元";

@@ -33,7 +33,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
         public MapDrawArcFCPointDis()
             : base()
         {
-            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.AllowPolylineLayer;
+            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.POLYLINELAYER;
         }
 
         #endregion
@@ -113,7 +113,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             switch (m_LayerCanBeEditedControl.LayerEditTypeValue)
             {
                 case LayerEditType.Normal:
-                case LayerEditType.All:
+                case LayerEditType.LayerNull:
                     if (m_CurEditorBus.EditorHelpUIList.Count > 0)
                         m_CurEditorBus.EditorHelpUIList[0].OperateResultMsg = "当前图层不能新建图元";
                     MessageBox.Show("当前图层不能新建图元!", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);

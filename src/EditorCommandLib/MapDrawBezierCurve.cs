@@ -25,7 +25,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
         public MapDrawBezierCurve()
             : base()
         {
-            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.Line;
+            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.POLYLINELAYER;
         }
 
         public override void CreateMore()
@@ -75,8 +75,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
         {
             switch (m_LayerCanBeEditedControl.LayerEditTypeValue)
             {
-                case LayerEditType.NotEditable:
-                case LayerEditType.EndEdit:
+                case LayerEditType.Normal:
+                case LayerEditType.LayerNull:
                     {
                         if (m_CurEditorBus.EditorHelpUIList.Count > 0)
                             m_CurEditorBus.EditorHelpUIList[0].OperateResultMsg = "当前图层不能新建图元";

@@ -34,7 +34,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
         /// </summary>
         public MapDrawCircle()
         {
-            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.AllowPolylineLayer;
+            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.POLYLINELAYER;
         }
 
         #endregion
@@ -115,7 +115,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 switch (m_LayerCanBeEditedControl.LayerEditTypeValue)
                 {
                     case LayerEditType.Normal:
-                    case LayerEditType.All:
+                    case LayerEditType.LayerNull:
                         if (m_CurEditorBus.EditorHelpUIList.Count > 0)
                             m_CurEditorBus.EditorHelpUIList[0].OperateResultMsg = "当前图层不能新建图元";
                         MessageBox.Show("当前图层不能新建图元!", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);

@@ -37,7 +37,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
         public MapDrawCircleThreePoint()
         {
-            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.AllowPolylineLayer;//初始化支持面图层
+            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.POLYLINELAYER;//初始化支持面图层
         }
 
         /// <summary>
@@ -102,12 +102,12 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             //根据图层编辑类型进行不同操作
             switch (m_LayerCanBeEditedControl.LayerEditTypeValue)
             {
-                case LayerEditType.无:
-                case LayerEditType.只读:
+                case LayerEditType.Normal:
+                case LayerEditType.LayerNull:
                     if (m_CurEditorBus.EditorHelpUIList.Count > 0) m_CurEditorBus.EditorHelpUIList[0].OperateResultMsg = "当前图层不能新建图元";
                     MessageBox.Show("当前图层不能新建图元!", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     break;
-                case LayerEditType.可写:
+                case LayerEditType.LayerEditable:
                 default:
                     //获取当前点击位置
                     IPoint pCurPoint = m_pScreenDisplay.DisplayTransformation.ToMapPoint(x, y);

@@ -27,7 +27,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             : base()
         {
             //支持编辑的图层类型
-            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.GeoPointLayer;
+            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.POINT;
         }
 
         #region event

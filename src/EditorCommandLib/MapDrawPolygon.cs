@@ -48,7 +48,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
         public MapDrawPolygon()
         {
-            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.PolygonLayer;
+            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.POLYGON;
         }
 
         public override void CreateMore()
@@ -105,8 +105,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             base.DoMore();
             switch (m_LayerCanBeEditedControl.LayerEditTypeValue)
             {
-                case LayerEditType.AnnoReadOnly:
-                case LayerEditType.FeatReadOnly:
+                case LayerEditType.Normal:
+                case LayerEditType.LayerNull:
                     mnuAddNode.Enabled = false;
                     mnuDeleteNode.Enabled = false;
                     mnuDeleteFeature.Enabled = true;
@@ -157,8 +157,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             {
                 switch (m_LayerCanBeEditedControl.LayerEditTypeValue)
                 {
-                    case LayerEditType.AnnoReadOnly:
-                    case LayerEditType.FeatReadOnly:
+                    case LayerEditType.Normal:
+                    case LayerEditType.LayerNull:
                         if (m_CurEditorBus.EditorHelpUIList.Count > 0)
                             m_CurEditorBus.EditorHelpUIList[0].OperateResultMsg = "当前图层不能新建图元";
                         System.Windows.Forms.MessageBox.Show("当前图层不能新建图元!", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -244,8 +244,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             {
                 switch (m_LayerCanBeEditedControl.LayerEditTypeValue)
                 {
-                    case LayerEditType.AnnoReadOnly:
-                    case LayerEditType.FeatReadOnly:
+                    case LayerEditType.Normal:
+                    case LayerEditType.LayerNull:
                         if (m_CurEditorBus.EditorHelpUIList.Count > 0)
                             m_CurEditorBus.EditorHelpUIList[0].OperateResultMsg = "当前选择的图元不能编辑";
                         return;
@@ -431,7 +431,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
                         if (m_IsVertexSelect)//需要节点线操作
                         {
-                            if (m_LayerCanBeEditedControl.LayerEditTypeValue != LayerEditType.AnnoReadOnly && m_LayerCanBeEditedControl.LayerEditTypeValue != LayerEditType.FeatReadOnly)
+                            if (m_LayerCanBeEditedControl.LayerEditTypeValue != LayerEditType.Normal && m_LayerCanBeEditedControl.LayerEditTypeValue != LayerEditType.LayerNull)
                             {
                                 mnuDeleteNode.Enabled = true;
                                 mnuDeleteFeature.Enabled = true;
@@ -442,7 +442,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                         else if (m_IsInTol)//对要素添加节点
                         {
                             m_pNewPoint = pPoint;
-                            if (m_LayerCanBeEditedControl.LayerEditTypeValue != LayerEditType.AnnoReadOnly && m_LayerCanBeEditedControl.LayerEditTypeValue != LayerEditType.FeatReadOnly)
+                            if (m_LayerCanBeEditedControl.LayerEditTypeValue != LayerEditType.Normal && m_LayerCanBeEditedControl.LayerEditTypeValue != LayerEditType.LayerNull)
                             {
                                 mnuAddNode.Enabled = true;
                                 mnuDeleteFeature.Enabled = true;
@@ -452,7 +452,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                         }
                         else if (m_IsCanMove)//移动
                         {
-                            if (m_LayerCanBeEditedControl.LayerEditTypeValue != LayerEditType.AnnoReadOnly && m_LayerCanBeEditedControl.LayerEditTypeValue != LayerEditType.FeatReadOnly)
+                            if (m_LayerCanBeEditedControl.LayerEditTypeValue != LayerEditType.Normal && m_LayerCanBeEditedControl.LayerEditTypeValue != LayerEditType.LayerNull)
                             {
                                 mnuDeleteFeature.Enabled = true;
                             }

@@ -311,14 +311,14 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
         {
             switch (m_LayerCanBeEditedControl.LayerEditTypeValue)
             {
-                case IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.NoMapView:
-                case IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.Temp:
+                case IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.Normal:
+                case IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.LayerNull:
                     if (m_CurEditorBus.EditorHelpUIList.Count > 0)
                         m_CurEditorBus.EditorHelpUIList[0].OperateResultMsg = "当前图层不能新建图元";
 
                     System.Windows.Forms.MessageBox.Show("当前图层不能新建图元!", System.Windows.Forms.Application.ProductName, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
                     break;
-                case IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.MapView:
+                case IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.LayerEditable:
                 default:
                     #region 获取当前点
                     //记住这个点  
@@ -436,10 +436,10 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             #region 是绘制模式下鼠标移动
             switch (m_LayerCanBeEditedControl.LayerEditTypeValue)
             {
-                case IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.NoMapView:
-                case IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.Temp:
+                case IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.Normal:
+                case IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.LayerNull:
                     return;
-                case IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.MapView:
+                case IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.LayerEditable:
                 default:
                     if (m_pPolylineFB != null)
                     {
@@ -633,8 +633,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                     mnuDeleteFeature.Enabled = false;
                     if (m_IsVertexSelect)
                     {
-                        if (m_LayerCanBeEditedControl.LayerEditTypeValue != IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.NoMapView
-                            && m_LayerCanBeEditedControl.LayerEditTypeValue != IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.Temp)
+                        if (m_LayerCanBeEditedControl.LayerEditTypeValue != IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.Normal
+                            && m_LayerCanBeEditedControl.LayerEditTypeValue != IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.LayerNull)
                         {
                             mnuBreakFeature.Enabled = true;
                             mnuDeleteNode.Enabled = true;
@@ -645,8 +645,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                     else if (m_IsInTol)
                     {
                         m_pNewPoint = pPoint;
-                        if (m_LayerCanBeEditedControl.LayerEditTypeValue != IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.NoMapView
-                            && m_LayerCanBeEditedControl.LayerEditTypeValue != IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.Temp)
+                        if (m_LayerCanBeEditedControl.LayerEditTypeValue != IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.Normal
+                            && m_LayerCanBeEditedControl.LayerEditTypeValue != IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.LayerNull)
                         {
                             mnuAddNode.Enabled = true;
                             mnuDeleteFeature.Enabled = true;
@@ -657,8 +657,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                     }
                     else
                     {
-                        if (m_LayerCanBeEditedControl.LayerEditTypeValue != IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.NoMapView
-                            && m_LayerCanBeEditedControl.LayerEditTypeValue != IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.Temp)
+                        if (m_LayerCanBeEditedControl.LayerEditTypeValue != IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.Normal
+                            && m_LayerCanBeEditedControl.LayerEditTypeValue != IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.LayerNull)
                         {
                             mnuDeleteFeature.Enabled = true;
                         }

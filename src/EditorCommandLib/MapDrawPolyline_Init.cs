@@ -26,7 +26,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
         #region EditorCmdToolBase Member
         public MapDrawPolyline()
         {
-            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.Polyline;
+            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.POLYLINELAYER;
         }
         public override void CreateMore()
         {
@@ -104,8 +104,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             {
                 switch (m_LayerCanBeEditedControl.LayerEditTypeValue)
                 {
-                    case IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.NoMapView:
-                    case IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.Temp:
+                    case IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.Normal:
+                    case IXVOTEC.TELVOZO.SubSystemManager.LayerEditType.LayerNull:
                         mnuAddNode.Enabled = false;
                         mnuDeleteNode.Enabled = false;
                         mnuBreakFeature.Enabled = false;

@@ -82,8 +82,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             base.DoMore();
             switch (this.m_LayerCanBeEditedControl.LayerEditTypeValue)
             {
-                case LayerEditType.ONLY_MODIFY_COORD:
-                case LayerEditType.CAN_NOT_EDIT:
+                case LayerEditType.Normal:
+                case LayerEditType.LayerNull:
                     this.mnuDeleteFeature.Enabled = false;
                     break;
             }
@@ -144,8 +144,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 switch (this.m_LayerCanBeEditedControl.LayerEditTypeValue)
                 {
                     //如果图层编辑状态为仅修改坐标或者不允许编辑则不允许编辑该图层
-                    case LayerEditType.ONLY_MODIFY_COORD:
-                    case LayerEditType.CAN_NOT_EDIT:
+                    case LayerEditType.Normal:
+                    case LayerEditType.LayerNull:
                         if (this.m_CurEditorBus.EditorHelpUIList.Count > 0) this.m_CurEditorBus.EditorHelpUIList[0].OperateResultMsg = "当前图层不能修改图元";
                         MessageBox.Show("当前图层不能修改图元!", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);//产品名称没有的时候重写函数.
                         return;
@@ -225,8 +225,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             switch (this.m_LayerCanBeEditedControl.LayerEditTypeValue)
             {
                 //如果拖动状态不等于可拖动或者不允许编辑则不允许编辑该图层
-                case LayerEditType.ONLY_MODIFY_COORD:
-                case LayerEditType.CAN_NOT_EDIT:
+                case LayerEditType.Normal:
+                case LayerEditType.LayerNull:
                     if (this.m_CurEditorBus.EditorHelpUIList.Count > 0) this.m_CurEditorBus.EditorHelpUIList[0].OperateResultMsg = "当前编辑图层不允许修改图元";
                     break;
                 default:
@@ -295,8 +295,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                     {
                         this.m_IsCanMove = false;
                         this.m_MouseCursor = ResIco.wsnormal.Handle.ToInt32();
-                        if (this.m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.ONLY_MODIFY_COORD
-                            || this.m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.CAN_NOT_EDIT)
+                        if (this.m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.Normal
+                            || this.m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.LayerNull)
                             this.mnuDeleteFeature.Enabled = false;
                         else this.mnuDeleteFeature.Enabled = true;
                         this.m_RightButton.Show(this.m_pMapControl, m_MDPoint);

@@ -119,7 +119,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
         protected override void DoMore()
         {
             base.DoMore();
-            if (m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.LayerCanNotBeEdited || m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.LayerCanBeEditedWithInputFeature)
+            if (m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.Normal || m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.LayerNull)
             {
                 mnuAddNode.Enabled = false;
                 mnuDeleteNode.Enabled = false;
@@ -169,8 +169,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             {
                 switch (m_LayerCanBeEditedControl.LayerEditTypeValue)
                 {
-                    case LayerEditType.LayerCanNotBeEdited:
-                    case LayerEditType.LayerCanBeEditedWithInputFeature:
+                    case LayerEditType.Normal:
+                    case LayerEditType.LayerNull:
                         if (m_CurEditorBus.EditorHelpUIList.Count > 0)
                             m_CurEditorBus.EditorHelpUIList[0].OperateResultMsg = "当前图层不能修改图元";
                         System.Windows.Forms.MessageBox.Show("当前图层不能修改图元!", System.Windows.Forms.Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -272,8 +272,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             {
                 switch (m_LayerCanBeEditedControl.LayerEditTypeValue)
                 {
-                    case LayerEditType.LayerCanNotBeEdited:
-                    case LayerEditType.LayerCanBeEditedWithInputFeature:
+                    case LayerEditType.Normal:
+                    case LayerEditType.LayerNull:
                         if (m_CurEditorBus.EditorHelpUIList.Count > 0)
                             m_CurEditorBus.EditorHelpUIList[0].OperateResultMsg = "当前选择的图元不能编辑";
                         return;
@@ -450,7 +450,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                         mnuDeleteFeature.Enabled = false;
                         if (this.m_IsVertexSelect)
                         {
-                            if (!(m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.LayerCanNotBeEdited || m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.LayerCanBeEditedWithInputFeature))
+                            if (!(m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.Normal || m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.LayerNull))
                             {
                                 mnuDeleteNode.Enabled = true;
                                 mnuDeleteFeature.Enabled = true;
@@ -461,7 +461,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                         else if (m_IsInTol)
                         {
                             m_pNewPoint = mapPoint;
-                            if (!(m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.LayerCanNotBeEdited || m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.LayerCanBeEditedWithInputFeature))
+                            if (!(m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.Normal || m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.LayerNull))
                             {
                                 mnuAddNode.Enabled = true;
                                 mnuDeleteFeature.Enabled = true;
@@ -471,7 +471,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                         }
                         else if (this.m_IsCanMove)
                         {
-                            if (!(m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.LayerCanNotBeEdited || m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.LayerCanBeEditedWithInputFeature))
+                            if (!(m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.Normal || m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.LayerNull))
                             {
                                 mnuDeleteFeature.Enabled = true;
                             }

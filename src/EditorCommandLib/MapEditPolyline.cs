@@ -53,7 +53,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
         public MapEditPolyline()
         {
-            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.LineLayer;
+            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.POLYLINELAYER;
         }
 
         public override void CreateMore()
@@ -155,8 +155,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             {
                 switch (m_LayerCanBeEditedControl.LayerEditTypeValue)
                 {
-                    case LayerEditType.ReadOnlyLayer:
-                    case LayerEditType.OutOfDistEditProj:
+                    case LayerEditType.Normal:
+                    case LayerEditType.LayerNull:
                         mnuAddNode.Enabled = false;
                         mnuDeleteNode.Enabled = false;
                         mnuBreakFeature.Enabled = false;
@@ -397,8 +397,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             //是否可以编辑的
             switch (m_LayerCanBeEditedControl.LayerEditTypeValue)
             {
-                case LayerEditType.ReadOnlyLayer://只读的
-                case LayerEditType.OutOfDistEditProj://超出了编辑范围
+                case LayerEditType.Normal://只读的
+                case LayerEditType.LayerNull://超出了编辑范围
                     if (m_CurEditorBus.EditorHelpUIList.Count > 0)
                         m_CurEditorBus.EditorHelpUIList[0].OperateResultMsg = "当前图层不能修改图元";
                     System.Windows.Forms.MessageBox.Show("当前图层不能修改图元!", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -515,8 +515,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 pZaware.ZAware = true;
                 switch (m_LayerCanBeEditedControl.LayerEditTypeValue)
                 {
-                    case LayerEditType.ReadOnlyLayer:
-                    case LayerEditType.OutOfDistEditProj:
+                    case LayerEditType.Normal:
+                    case LayerEditType.LayerNull:
                         return;
                     default:
                         if (m_pFeature == null || !m_LayerCanBeEditedControl.IsInputFeatureCanBeEdited(m_pFeature))
@@ -690,8 +690,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                     if (m_IsVertexSelect)
                     {
                         //编辑图层不可见或者不可编辑时,则不能添加按钮选项
-                        if (!(m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.ReadOnlyLayer ||
-                        m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.OutOfDistEditProj))
+                        if (!(m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.Normal ||
+                        m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.LayerNull))
                         {
                             mnuBreakFeature.Enabled = true;
                             mnuDeleteNode.Enabled = true;
@@ -703,8 +703,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                     {
                         m_pNewPoint = pPoint;
                         //编辑图层不可见或者不可编辑时,则不能添加按钮选项
-                        if (!(m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.ReadOnlyLayer ||
-                        m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.OutOfDistEditProj))
+                        if (!(m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.Normal ||
+                        m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.LayerNull))
                         {
                             mnuAddNode.Enabled = true;
                             mnuDeleteFeature.Enabled = true;
@@ -715,8 +715,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                     else
                     {
                         //编辑图层不可见或者不可编辑时,则不能添加按钮选项
-                        if (!(m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.ReadOnlyLayer ||
-                        m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.OutOfDistEditProj))
+                        if (!(m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.Normal ||
+                        m_LayerCanBeEditedControl.LayerEditTypeValue == LayerEditType.LayerNull))
                         {
                             mnuDeleteFeature.Enabled = true;
                         }

@@ -27,7 +27,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
         public MapExtent()
         {
-            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.LineLayerType;
+            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.POLYLINELAYER;
         }
 
         public override void CreateMore()
@@ -109,8 +109,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             {
                 switch (m_LayerCanBeEditedControl.LayerEditTypeValue)
                 {
-                    case LayerEditType.OTHERS:
-                    case LayerEditType.RIVETED:
+                    case LayerEditType.Normal:
+                    case LayerEditType.LayerNull:
                         if (m_CurEditorBus.EditorHelpUIList.Count > 0)
                             m_CurEditorBus.EditorHelpUIList[0].OperateResultMsg = "当前图层不能修改图元";
                         MessageBox.Show("当前图层不能修改图元!", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -121,10 +121,10 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
                 switch (m_LayerCanBeEditedControl.LayerEditTypeValue)
                 {
-                    case LayerEditType.SELECTABLECANBEEDIT:
+                    case LayerEditType.LayerEditable:
                         break;
-                    case LayerEditType.OTHERS:
-                    case LayerEditType.RIVETED:
+                    case LayerEditType.Normal:
+                    case LayerEditType.LayerNull:
                         MessageBox.Show("当前编辑图层不允许修改图元!", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         return;
                 }

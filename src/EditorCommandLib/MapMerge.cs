@@ -89,13 +89,13 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
         {
             switch (m_LayerCanBeEditedControl.LayerEditTypeValue)
             {
-                case LayerEditType.EditTemporary:
-                case LayerEditType.ReadOnly:
+                case LayerEditType.Normal:
+                case LayerEditType.LayerNull:
                     if (m_CurEditorBus.EditorHelpUIList.Count > 0)
                         m_CurEditorBus.EditorHelpUIList[0].OperateResultMsg = "当前图层不能修改图元";
                     MessageBox.Show("当前图层不能修改图元!", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     break;
-                case LayerEditType.Edit:
+                case LayerEditType.LayerEditable:
                 default:
                     IPoint point = m_pActiveView.ScreenDisplay.DisplayTransformation.ToMapPoint(x, y);
                     GeometrySnapEventArgs pGeoSnapEvent = null;

@@ -34,7 +34,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
         //构造函数
         public MapSmoothFeature()
         {
-            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.折线图层;//初始化支持线图层
+            m_SupportFeatLayerType = EnumAllowEditFeatLayerType.POLYLINELAYER;//初始化支持线图层
         }
         #endregion
 
@@ -114,12 +114,12 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             //根据图层编辑类型进行不同操作
             switch (m_LayerCanBeEditedControl.LayerEditTypeValue)
             {
-                case LayerEditType.无:
-                case LayerEditType.只读:
+                case LayerEditType.Normal:
+                case LayerEditType.LayerNull:
                     if (m_CurEditorBus.EditorHelpUIList.Count > 0) m_CurEditorBus.EditorHelpUIList[0].OperateResultMsg = "当前图层不能修改图元";
                     MessageBox.Show("当前图层不能修改图元!", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     break;
-                case LayerEditType.可写:
+                case LayerEditType.LayerEditable:
                 default:
                     if (button == 2) break;
                     //计算容差

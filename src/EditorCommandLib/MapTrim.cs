@@ -27,7 +27,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
         public MapTrim():base()
         {
-            this.m_SupportFeatLayerType = EnumAllowEditFeatLayerType.LineLayer;
+            this.m_SupportFeatLayerType = EnumAllowEditFeatLayerType.POLYLINELAYER;
         }
 
         public override void CreateMore()
@@ -138,8 +138,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
         {
             switch (m_LayerCanBeEditedControl.LayerEditTypeValue)
             {
-                case LayerEditType.None:
-                case LayerEditType.CannotCreateFeature:
+                case LayerEditType.Normal:
+                case LayerEditType.LayerNull:
 
                     if (m_CurEditorBus.EditorHelpUIList.Count > 0)
                         this.m_CurEditorBus.EditorHelpUIList[0].OperateResultMsg = "当前图层不能修改图元";

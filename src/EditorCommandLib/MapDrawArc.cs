@@ -362,7 +362,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
         public override void OnKeyDown(int keyCode, int shift)
         {
-            if (keyCode == 27)
+            if (keyCode == (int)Keys.Escape)
             {
                 this.m_pActiveView.GraphicsContainer.DeleteAllElements();
                 this.m_pActiveView.PartialRefresh(esriViewDrawPhase.esriViewGeography | esriViewDrawPhase.esriViewGeoSelection | esriViewDrawPhase.esriViewGraphics, null, null);

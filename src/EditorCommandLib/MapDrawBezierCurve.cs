@@ -180,7 +180,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
         {
             try
             {
-                if (keyCode == 13)
+                if (keyCode == (int)Keys.Enter)
                 {
                     if (m_pNewBzCurveFeedback != null)
                     {
@@ -222,7 +222,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                         this.m_pNewBzCurveFeedback = null;
                     }
                 }
-                else if (keyCode == 27)
+                else if (keyCode == (int)Keys.Escape)
                 {
                     if (m_pNewBzCurveFeedback != null)
                     {

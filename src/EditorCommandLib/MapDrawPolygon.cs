@@ -550,7 +550,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
         {
             try
             {
-                if (keyCode == 13)//在绘图过程中，按回车键同双击效果相同
+                if (keyCode == (int)Keys.Enter)//在绘图过程中，按回车键同双击效果相同
                 {
                     if (m_pPolygonFB != null)
                     {
@@ -609,7 +609,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                         }
                     }
                 }
-                else if (keyCode == 27)//按ESC键取消操作
+                else if (keyCode == (int)Keys.Escape)//按ESC键取消操作
                 {
                     if (m_pPolygonFB != null)
                     {
@@ -618,7 +618,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                         m_lngSegIndex = 0;
                     }
                 }
-                else if (keyCode == 46)//按DEL键删除当前图元
+                else if (keyCode == (int)Keys.Delete)//按DEL键删除当前图元
                 {
                     if (m_pFeature != null)
                     {

@@ -754,7 +754,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
         #region OnkeyDown
         public override void OnKeyDown(int keyCode, int shift)
         {
-            if (keyCode == 13) //Enter键
+            if (keyCode == (int)Keys.Enter) //Enter键
             {
                 #region 结束线画
                 if (m_pPolylineFB != null)
@@ -820,7 +820,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 }
                 #endregion
             }
-            else if (keyCode == 27)//Esc键
+            else if (keyCode == (int)Keys.Escape)//Esc键
             {
                 #region 终止线画
                 if (m_pPolylineFB != null)
@@ -831,7 +831,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 }
                 #endregion
             }
-            else if (keyCode == 46)//Delete键
+            else if (keyCode == (int)Keys.Delete)//Delete键
             {
                 #region 删除编辑图元
                 if (m_pFeature != null)

@@ -496,7 +496,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
         }
         public override void OnKeyDown(int keyCode, int shift)
         {
-            if (keyCode == 46)
+            if (keyCode == (int)Keys.Delete)
             {
                 if (this.m_pFeature != null)
                 {

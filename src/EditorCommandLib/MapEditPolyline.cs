@@ -735,7 +735,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
         public override void OnKeyDown(int keyCode, int shift)
         {
-            if (keyCode == 46)
+            if (keyCode == (int)Keys.Delete)
             {
                 if (m_pFeature != null)
                 {

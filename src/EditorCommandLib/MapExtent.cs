@@ -230,7 +230,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
         public override void OnKeyDown(int keyCode, int shift)
         {
-            if (keyCode == 27)
+            if (keyCode == (int)Keys.Escape)
             {
                 m_pActiveView.GraphicsContainer.DeleteAllElements();
                 IEnvelope pge = new EnvelopeClass();

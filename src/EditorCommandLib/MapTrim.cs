@@ -362,7 +362,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
         //鼠标按Esc键时取消
         public override void OnKeyDown(int keyCode, int shift)
         {
-            if (keyCode == 27)
+            if (keyCode == (int)Keys.Escape)
             {
                 this.m_pActiveView.GraphicsContainer.DeleteAllElements();
                 IEnvelope vEnv = new EnvelopeClass();

@@ -85,7 +85,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
                 //创建箭头，以便查看起始坐标方向
                 IArrowMarkerSymbol pArrowMarker = new ArrowMarkerSymbolClass();
-                pArrowMarker.Style = esriArrowMarkerStyle.esriArrowMarkerPlain;
+                pArrowMarker.Style = esriArrowMarkerStyle.esriAMSPlain;
                 pArrowMarker.Size = 12;
                 pArrowMarker.Color = rgbColor;
 

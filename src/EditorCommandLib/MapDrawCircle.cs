@@ -216,7 +216,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 pZ.SetConstantZ(0);
 
                 ITopologicalOperator3 pTop = pPolyline as ITopologicalOperator3;
-                pTop.IsKnownSimple = false;
+                pTop.IsKnownSimple_2 = false;
                 pTop.Simplify();
 
                 IFeatureLayer pEditFeatureLayer = base.CurEditorBus.CurEditorControllerUI.CurEditedFeatLayer;

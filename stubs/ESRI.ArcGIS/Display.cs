@@ -14,7 +14,7 @@ namespace ESRI.ArcGIS.Display
     public enum esriSimpleMarkerStyle { esriSMSCircle = 0, esriSMSSquare = 1, esriSMSX = 3 }
     public enum esriSimpleLineStyle { esriSLSSolid = 0 }
     public enum esriSimpleFillStyle { esriSFSSolid = 0 }
-    public enum esriArrowMarkerStyle { esriArrowMarkerPlain = 0 }
+    public enum esriArrowMarkerStyle { esriAMSPlain = 0 }
     public enum esriRasterOpCode { esriROPNot = 6, esriROPNotXOrPen = 10, esriROPCopyPen = 13 }
     public enum esriScreenCache { esriNoScreenCache = -1, esriScreenRecording = -3 }
 

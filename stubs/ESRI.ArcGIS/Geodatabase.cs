@@ -1,5 +1,6 @@
-// Stand-in for ArcGIS Engine (ESRI.ArcGIS.Geodatabase): an in-memory workspace with only the members
-// EditorCommandLib and its example host call. Search tests the geometry for a true intersection.
+// Stand-in for ArcGIS Engine (ESRI.ArcGIS.Geodatabase, ESRI.ArcGIS.DataSourcesGDB): an in-memory
+// workspace with only the members EditorCommandLib and its example host call. Search tests the geometry
+// for a true intersection.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -119,19 +120,6 @@ namespace ESRI.ArcGIS.Geodatabase
         void set_OutputSpatialReference(string FieldName, ISpatialReference OutputSpatialReference);
     }
     #endregion
-
-    public class InMemoryWorkspaceFactoryClass : IWorkspaceFactory
-    {
-        public IWorkspaceName Create(string parentDirectory, string Name, IPropertySet ConnectionProperties, int hWnd)
-        {
-            return new WorkspaceName();
-        }
-
-        private class WorkspaceName : IWorkspaceName
-        {
-            public object Open() { return new Workspace(); }
-        }
-    }
 
     internal class Workspace : IWorkspace, IFeatureWorkspace, IWorkspaceEdit
     {
@@ -333,5 +321,23 @@ namespace ESRI.ArcGIS.Geodatabase
         public string GeometryField { get; set; }
         public esriSpatialRelEnum SpatialRel { get; set; }
         public void set_OutputSpatialReference(string FieldName, ISpatialReference OutputSpatialReference) { }
+    }
+}
+
+namespace ESRI.ArcGIS.DataSourcesGDB
+{
+    using ESRI.ArcGIS.Geodatabase;
+
+    public class InMemoryWorkspaceFactoryClass : IWorkspaceFactory
+    {
+        public IWorkspaceName Create(string parentDirectory, string Name, IPropertySet ConnectionProperties, int hWnd)
+        {
+            return new WorkspaceName();
+        }
+
+        private class WorkspaceName : IWorkspaceName
+        {
+            public object Open() { return new Workspace(); }
+        }
     }
 }

@@ -90,7 +90,7 @@ namespace ESRI.ArcGIS.Geometry
 
     public interface IPolygon4 : IPolygon
     {
-        void SimplifyEx(bool splitOverlappingRings, bool removeOverlappingRings, bool removeInteriorRings);
+        void SimplifyEx(bool preserveFromToPoints, bool closeRings, bool useXORRule);
     }
 
     public interface IArea
@@ -141,7 +141,8 @@ namespace ESRI.ArcGIS.Geometry
 
     public interface ITopologicalOperator3 : ITopologicalOperator
     {
-        bool IsKnownSimple { get; set; }
+        bool IsKnownSimple { get; }
+        bool IsKnownSimple_2 { set; }
     }
 
     public interface IProximityOperator
@@ -352,10 +353,11 @@ namespace ESRI.ArcGIS.Geometry
     {
         internal List<List<IPoint>> Parts = new List<List<IPoint>>();
 
-        internal abstract bool Rings { get; }
+        internal abstract bool PartsAreRings { get; }
         public abstract esriGeometryType GeometryType { get; }
         public bool ZAware { get; set; }
         public bool IsKnownSimple { get; set; }
+        public bool IsKnownSimple_2 { set { IsKnownSimple = value; } }
         public bool IsEmpty { get { return PointCount == 0; } }
         public IEnvelope Envelope { get { return EnvelopeClass.Of(Parts.SelectMany(p => p)); } }
 
@@ -365,7 +367,7 @@ namespace ESRI.ArcGIS.Geometry
             for (int p = 0; p < Parts.Count; p++)
             {
                 List<IPoint> part = Parts[p];
-                int count = Rings && part.Count > 1 ? part.Count : part.Count - 1;
+                int count = PartsAreRings && part.Count > 1 ? part.Count : part.Count - 1;
                 for (int i = 0; i < count; i++)
                     yield return Tuple.Create(p, i, part[i], part[(i + 1) % part.Count]);
             }
@@ -401,7 +403,7 @@ namespace ESRI.ArcGIS.Geometry
             get
             {
                 if (IsEmpty) return false;
-                if (Rings) return true;
+                if (PartsAreRings) return true;
                 return Parts.All(p => p.Count > 1 && Dist(p[0], p[p.Count - 1]) == 0);
             }
         }
@@ -411,7 +413,7 @@ namespace ESRI.ArcGIS.Geometry
             foreach (List<IPoint> part in Parts)
             {
                 part.Reverse();
-                if (Rings && part.Count > 0)
+                if (PartsAreRings && part.Count > 0)
                 {
                     //the ring keeps its start vertex
                     part.Insert(0, part[part.Count - 1]);
@@ -428,7 +430,7 @@ namespace ESRI.ArcGIS.Geometry
 
         private int ViewCount(List<IPoint> part)
         {
-            return Rings && part.Count > 0 ? part.Count + 1 : part.Count;
+            return PartsAreRings && part.Count > 0 ? part.Count + 1 : part.Count;
         }
 
         private void Locate(int index, out List<IPoint> part, out int local)
@@ -631,7 +633,7 @@ namespace ESRI.ArcGIS.Geometry
             get
             {
                 Nts.Geometry g = NtsUtil.ToNts(this);
-                return Rings ? g.IsValid && ((IArea)this).Area > 0 : g.IsSimple;
+                return PartsAreRings ? g.IsValid && ((IArea)this).Area > 0 : g.IsSimple;
             }
         }
 
@@ -642,10 +644,10 @@ namespace ESRI.ArcGIS.Geometry
             {
                 for (int i = part.Count - 1; i > 0; i--)
                     if (Dist(part[i], part[i - 1]) == 0) part.RemoveAt(i);
-                if (Rings && part.Count > 1 && Dist(part[0], part[part.Count - 1]) == 0) part.RemoveAt(part.Count - 1);
-                if (Rings && SignedArea(part) < 0) part.Reverse();
+                if (PartsAreRings && part.Count > 1 && Dist(part[0], part[part.Count - 1]) == 0) part.RemoveAt(part.Count - 1);
+                if (PartsAreRings && SignedArea(part) < 0) part.Reverse();
             }
-            Parts.RemoveAll(p => p.Count < (Rings ? 3 : 2));
+            Parts.RemoveAll(p => p.Count < (PartsAreRings ? 3 : 2));
             IsKnownSimple = true;
         }
 
@@ -662,7 +664,7 @@ namespace ESRI.ArcGIS.Geometry
         {
             get
             {
-                if (Rings)
+                if (PartsAreRings)
                 {
                     Polyline line = new Polyline { ZAware = ZAware };
                     foreach (List<IPoint> ring in Parts)
@@ -688,7 +690,7 @@ namespace ESRI.ArcGIS.Geometry
             for (int p = 0; p < Parts.Count; p++)
             {
                 List<IPoint> part = Parts[p];
-                List<IPoint> line = Rings ? part.Concat(new[] { part[0] }).ToList() : part;
+                List<IPoint> line = PartsAreRings ? part.Concat(new[] { part[0] }).ToList() : part;
                 Nts.Geometry dense = Densifier.Densify(NtsUtil.Factory.CreateLineString(NtsUtil.Coords(line)), maxSegmentLength);
                 List<IPoint> result = NtsUtil.FromCoords(dense.Coordinates);
                 for (int i = 0, j = 0; i < result.Count; i++)
@@ -697,7 +699,7 @@ namespace ESRI.ArcGIS.Geometry
                     IPoint a = line[j - 1], b = line[j];
                     result[i].Z = a.Z + (b.Z - a.Z) * Dist(a, result[i]) / Dist(a, b);
                 }
-                if (Rings) result.RemoveAt(result.Count - 1);
+                if (PartsAreRings) result.RemoveAt(result.Count - 1);
                 Parts[p] = result;
             }
         }
@@ -713,7 +715,7 @@ namespace ESRI.ArcGIS.Geometry
                 if (maxAllowableOffset > 0) g = DouglasPeuckerSimplifier.Simplify(g, maxAllowableOffset);
                 List<IPoint> result = NtsUtil.FromCoords(CubicBezierCurve.Create(g, 1.0).Coordinates);
                 foreach (IPoint v in result) v.Z = z;
-                if (Rings) result.RemoveAt(result.Count - 1);
+                if (PartsAreRings) result.RemoveAt(result.Count - 1);
                 Parts[p] = result;
             }
         }
@@ -759,7 +761,7 @@ namespace ESRI.ArcGIS.Geometry
 
     public class Polyline : Polycurve, IPolyline
     {
-        internal override bool Rings { get { return false; } }
+        internal override bool PartsAreRings { get { return false; } }
         public override esriGeometryType GeometryType { get { return esriGeometryType.esriGeometryPolyline; } }
     }
 
@@ -768,12 +770,12 @@ namespace ESRI.ArcGIS.Geometry
     /// <summary>Clockwise exterior rings have positive area.</summary>
     public class Polygon : Polycurve, IPolygon4, IArea
     {
-        internal override bool Rings { get { return true; } }
+        internal override bool PartsAreRings { get { return true; } }
         public override esriGeometryType GeometryType { get { return esriGeometryType.esriGeometryPolygon; } }
         public double Area { get { return Parts.Sum(r => SignedArea(r)); } }
         public int ExteriorRingCount { get { return Parts.Count(r => SignedArea(r) > 0); } }
         public void Close() { }
-        public void SimplifyEx(bool splitOverlappingRings, bool removeOverlappingRings, bool removeInteriorRings) { Simplify(); }
+        public void SimplifyEx(bool preserveFromToPoints, bool closeRings, bool useXORRule) { Simplify(); }
     }
 
     /// <summary>Circular arc; a positive central angle turns counter-clockwise.</summary>

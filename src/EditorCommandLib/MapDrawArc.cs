@@ -67,8 +67,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 }
 
                 IPoint vPoint = new PointClass();
-                vPoint.X = Convert.ToDouble(m_frmPointCoor.CoorX);
-                vPoint.Y = Convert.ToDouble(m_frmPointCoor.CoorY);
+                vPoint.X = m_frmPointCoor.CoorX;
+                vPoint.Y = m_frmPointCoor.CoorY;
 
                 IConstructCircularArc vConstructArc = new CircularArcClass();
                 vConstructArc.ConstructThreePoints((IPoint)m_pArrayPoint.get_Element(0), vPoint, (IPoint)m_pArrayPoint.get_Element(1), true);

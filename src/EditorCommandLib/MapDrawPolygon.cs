@@ -477,7 +477,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             {
                 if (m_pPolygonFB == null) return;
 
-                IPolygon polygon = m_pPolygonFB.Stop() as IPolygon;
+                IPolygon polygon = m_pPolygonFB.Stop();
                 m_pPolygonFB = null;
                 m_lngSegIndex = 0;
 
@@ -520,7 +520,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                         OnFeatureCreated(inputFeature);
                     }
 
-                    if (OnEditedFeatureChanged != null) OnEditedFeatureChanged((IFeature)inputFeature, null);
+                    if (OnEditedFeatureChanged != null) OnEditedFeatureChanged(inputFeature, null);
 
                     //绘制顶点
                     CommonUtil.DrawVertex(m_pActiveView, polygon);
@@ -554,7 +554,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 {
                     if (m_pPolygonFB != null)
                     {
-                        IPolygon polygon = m_pPolygonFB.Stop() as IPolygon;
+                        IPolygon polygon = m_pPolygonFB.Stop();
                         m_pPolygonFB = null;
                         m_lngSegIndex = 0;
 
@@ -929,7 +929,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
                 if (OnEditEntityInsertVertexNode != null)
                 {
-                    OnEditEntityInsertVertexNode(pNewPoint, (int)intNewPointIndex);
+                    OnEditEntityInsertVertexNode(pNewPoint, intNewPointIndex);
                 }
             }
             catch (Exception ex)

@@ -689,7 +689,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 {
                     if (!pOutPolyline.IsEmpty)
                     {
-                        m_CurEditedShape = pOutPolyline as IPolyline;
+                        m_CurEditedShape = pOutPolyline;
                         IFeatureLayer pCurEditorLayer = CurEditorBus.CurEditorControllerUI.CurEditedFeatLayer;
                         CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StartEditOperation();
                         IFeature pNewFeature = pCurEditorLayer.FeatureClass.CreateFeature();
@@ -767,7 +767,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                     {
                         if (!pOutPolyline.IsEmpty)
                         {
-                            m_CurEditedShape = pOutPolyline as IPolyline;
+                            m_CurEditedShape = pOutPolyline;
                             IFeatureLayer pCurEditorLayer = CurEditorBus.CurEditorControllerUI.CurEditedFeatLayer;
                             CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StartEditOperation();
                             IFeature pNewFeature = pCurEditorLayer.FeatureClass.CreateFeature();
@@ -1046,12 +1046,11 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                     pEnvelope.Expand(dExpandVertexMapSize, dExpandVertexMapSize, false);
                     m_SelVertexEle.Geometry = pTempPoint as IGeometry;
                     m_pActiveView.GraphicsContainer.UpdateElement(m_SelVertexEle);
-                    IActiveView pAAV = m_pActiveView as IActiveView;
-                    pAAV.PartialRefresh(esriViewDrawPhase.esriViewGraphics, null, pEnvelope);
+                    m_pActiveView.PartialRefresh(esriViewDrawPhase.esriViewGraphics, null, pEnvelope);
 
                     pEnvelope = pTempPoint.Envelope;
                     pEnvelope.Expand(dExpandVertexMapSize, dExpandVertexMapSize, false);
-                    pAAV.PartialRefresh(esriViewDrawPhase.esriViewGraphics, null, pEnvelope);
+                    m_pActiveView.PartialRefresh(esriViewDrawPhase.esriViewGraphics, null, pEnvelope);
                 }
             }
             catch (Exception ex)

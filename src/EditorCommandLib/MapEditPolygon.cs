@@ -729,7 +729,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             pPointCol.RemovePoints(m_lngSegIndex, 1);
             pPointCol.UpdatePoint(pPointCol.PointCount - 1, pPointCol.get_Point(0));
             IPolygon pPoly = pPointCol as IPolygon;
-            m_pFeature.Shape = pPoly as IGeometry;
+            m_pFeature.Shape = pPoly;
             base.CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StartEditOperation();
             m_pFeature.Store();
             base.CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StopEditOperation();
@@ -764,7 +764,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             hittest.HitTest(m_pNewPoint, this.m_pActiveView.Extent.Width / 200, esriGeometryHitPartType.esriGeometryPartVertex, OutputPoint
                 , ref dblHitDistance, ref lngResultPartIndex, ref lngResultNewPointIndex, ref blHitRightSide);
 
-            m_pFeature.Shape = polygon as IGeometry;
+            m_pFeature.Shape = polygon;
             base.CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StartEditOperation();
             m_pFeature.Store();
             base.CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StopEditOperation();

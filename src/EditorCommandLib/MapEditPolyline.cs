@@ -188,9 +188,9 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 double lMapVertextSize = CommonUtil.GetVertexMapSize(m_pMap);
                 pRefreshEnv.Union(m_pFeature.Shape.Envelope);
                 if (lRefreshRefOffset > lMapVertextSize)
-                    pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                    pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
                 else
-                    pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                    pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
                 this.m_pActiveView.GraphicsContainer.DeleteAllElements();
 
 
@@ -246,9 +246,9 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             double lMapVertextSize = CommonUtil.GetVertexMapSize(m_pMap);
             pRefreshEnv.Union(m_pFeature.Shape.Envelope);
             if (lRefreshRefOffset > lMapVertextSize)
-                pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
             else
-                pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
 
             IPointCollection pPtColl1 = new PolylineClass();
             IZAware pZaware1 = (IZAware)pPtColl1;
@@ -323,9 +323,9 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             double lMapVertextSize = CommonUtil.GetVertexMapSize(m_pMap);
             pRefreshEnv.Union(m_pFeature.Shape.Envelope);
             if (lRefreshRefOffset > lMapVertextSize)
-                pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
             else
-                pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
 
             IPoint pOldPoint = pPtColl.get_Point(m_lngSegIndex);
             pPtColl.RemovePoints(m_lngSegIndex, 1);
@@ -361,9 +361,9 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             double lMapVertextSize = CommonUtil.GetVertexMapSize(m_pMap);
             pRefreshEnv.Union(m_pFeature.Shape.Envelope);
             if (lRefreshRefOffset > lMapVertextSize)
-                pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
             else
-                pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
 
             bool isRHSide = false;
             int lAtPathIndex = -1;
@@ -377,7 +377,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             pHitTest.HitTest(m_pNewPoint, (m_pActiveView.Extent.Width / 200), esriGeometryHitPartType.esriGeometryPartVertex,
                             pOldInsertPt, ref pDistFromStart, ref lAtPathIndex, ref lAtVertexIndex, ref lHitWhere);
 
-            m_pFeature.Shape = (IGeometry)pTempTrackPolyLine;
+            m_pFeature.Shape = pTempTrackPolyLine;
 
             this.CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StartEditOperation();
             m_pFeature.Store();
@@ -449,9 +449,9 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                             {
                                 pRefreshEnv = m_pFeature.Shape.Envelope;
                                 if (lRefreshRefOffset > lMapVertextSize)
-                                    pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                                    pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
                                 else
-                                    pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                                    pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
                                 this.m_pMap.ClearSelection();
                                 this.m_pActiveView.PartialRefresh(esriViewDrawPhase.esriViewGeoSelection, null, pRefreshEnv);
                             }
@@ -461,9 +461,9 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
                             pRefreshEnv = pFeature.Shape.Envelope;
                             if (lRefreshRefOffset > lMapVertextSize)
-                                pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                                pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
                             else
-                                pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                                pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
                             m_pActiveView.PartialRefresh(esriViewDrawPhase.esriViewGeoSelection | esriViewDrawPhase.esriViewGraphics, null, pRefreshEnv);
                             m_pFeature = pFeature;
                             OnEditedFeatureChanged(pFeature, m_pFeature);
@@ -476,9 +476,9 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                             {
                                 pRefreshEnv = m_pFeature.Shape.Envelope;
                                 if (lRefreshRefOffset > lMapVertextSize)
-                                    pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                                    pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
                                 else
-                                    pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                                    pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
                                 m_pFeature = null;
                                 m_pMap.ClearSelection();
                                 m_pActiveView.GraphicsContainer.DeleteAllElements();
@@ -606,9 +606,9 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                     double lMapVertextSize = CommonUtil.GetVertexMapSize(m_pMap);
                     pRefreshEnv.Union(m_pFeature.Shape.Envelope);
                     if (lRefreshRefOffset > lMapVertextSize)
-                        pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                        pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
                     else
-                        pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                        pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
 
                     IPointCollection pNewPoints = (IPointCollection)pNewPolyline;
                     for (int i = 0; i < pNewPoints.PointCount; i++)
@@ -624,7 +624,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                     pZaware.ZAware = true;
                     IPoint pOldPoint = pNewPoints.get_Point(m_lngSegIndex);
                     this.CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StartEditOperation();
-                    m_pFeature.Shape = (IGeometry)pNewPolyline;
+                    m_pFeature.Shape = pNewPolyline;
                     m_pFeature.Store();
                     this.CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StopEditOperation();
 
@@ -636,9 +636,9 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
                     pRefreshEnv = m_pFeature.Shape.Envelope;
                     if (lRefreshRefOffset > lMapVertextSize)
-                        pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                        pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
                     else
-                        pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                        pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
 
                     m_pActiveView.PartialRefresh(RefreshDrawPhase, null, pRefreshEnv);
                     if (this.OnEditEntityModifyVertexNode != null)
@@ -656,12 +656,12 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                     double lMapVertextSize = CommonUtil.GetVertexMapSize(m_pMap);
                     pRefreshEnv.Union(m_pFeature.Shape.Envelope);
                     if (lRefreshRefOffset > lMapVertextSize)
-                        pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                        pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
                     else
-                        pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                        pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
 
                     this.CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StartEditOperation();
-                    m_pFeature.Shape = (IGeometry)pNewPolyline;
+                    m_pFeature.Shape = pNewPolyline;
                     m_pFeature.Store();
                     this.CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StopEditOperation();
 
@@ -672,9 +672,9 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
                     pRefreshEnv = m_pFeature.Shape.Envelope;
                     if (lRefreshRefOffset > lMapVertextSize)
-                        pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                        pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
                     else
-                        pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                        pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
 
                     m_pActiveView.PartialRefresh(RefreshDrawPhase, null, pRefreshEnv);
                     if (this.OnEditEntityModifyGeometry != null)
@@ -745,9 +745,9 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                     double lMapVertextSize = CommonUtil.GetVertexMapSize(m_pMap);
                     pRefreshEnv.Union(m_pFeature.Shape.Envelope);
                     if (lRefreshRefOffset > lMapVertextSize)
-                        pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                        pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
                     else
-                        pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                        pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
 
                     this.m_pActiveView.GraphicsContainer.DeleteAllElements();
                     this.m_pMap.ClearSelection();
@@ -788,9 +788,9 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 double lMapVertextSize = CommonUtil.GetVertexMapSize(m_pMap);
                 pRefreshEnv.Union(m_pFeature.Shape.Envelope);
                 if (lRefreshRefOffset > lMapVertextSize)
-                    pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                    pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
                 else
-                    pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                    pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
 
                 m_pActiveView.PartialRefresh(RefreshDrawPhase, null, pRefreshEnv);
             }
@@ -813,9 +813,9 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 double lMapVertextSize = CommonUtil.GetVertexMapSize(m_pMap);
                 pRefreshEnv.Union(m_pFeature.Shape.Envelope);
                 if (lRefreshRefOffset > lMapVertextSize)
-                    pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                    pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
                 else
-                    pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                    pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
 
                 pPolyLinePtClt.RemovePoints(OldVertexIndex, 1);
                 this.CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StartEditOperation();
@@ -841,9 +841,9 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             pRefreshEnv.Union(m_pFeature.Shape.Envelope);
 
             if (lRefreshRefOffset > lMapVertextSize)
-                pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
             else
-                pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
 
             IPointCollection pPolyLinePtClt = (IPointCollection)m_pFeature.ShapeCopy;
             pPolyLinePtClt.UpdatePoint(VertexIndex, pNewPoint);
@@ -858,9 +858,9 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             m_SelVertexEle = null;
             pRefreshEnv = m_pFeature.Shape.Envelope;
             if (lRefreshRefOffset > lMapVertextSize)
-                pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
             else
-                pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
             m_pActiveView.PartialRefresh(RefreshDrawPhase, null, pRefreshEnv);
         }
         public override void CurGeoPropEditUI_OnGeoPropSelectVertexNode(int SelectVertexIndex)
@@ -938,9 +938,9 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             double lMapVertextSize = CommonUtil.GetVertexMapSize(m_pMap);
             pRefreshEnv.Union(m_pFeature.Shape.Envelope);
             if (lRefreshRefOffset > lMapVertextSize)
-                pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
             else
-                pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
 
             IPointCollection pPtColl1 = new PolylineClass();
             IZAware pZaware1 = (IZAware)pPtColl1;
@@ -1002,9 +1002,9 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 double lMapVertextSize = CommonUtil.GetVertexMapSize(m_pMap);
                 pRefreshEnv.Union(m_pFeature.Shape.Envelope);
                 if (lRefreshRefOffset > lMapVertextSize)
-                    pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                    pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
                 else
-                    pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                    pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
                 m_pActiveView.PartialRefresh(RefreshDrawPhase, null, pRefreshEnv);
             }
         }
@@ -1031,13 +1031,13 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 double lMapVertextSize = CommonUtil.GetVertexMapSize(m_pMap);
                 pRefreshEnv.Union(m_pFeature.Shape.Envelope);
                 if (lRefreshRefOffset > lMapVertextSize)
-                    pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                    pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
                 else
-                    pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                    pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
                 m_pActiveView.PartialRefresh(RefreshDrawPhase, null, pRefreshEnv);
                 //引发添加新节点的消息
                 if (this.OnEditEntityAddVertexNode != null)
-                    this.OnEditEntityAddVertexNode(pPoint, (int)(pPts.PointCount - 1));
+                    this.OnEditEntityAddVertexNode(pPoint, pPts.PointCount - 1);
             }
         }
 
@@ -1064,13 +1064,13 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 double lMapVertextSize = CommonUtil.GetVertexMapSize(m_pMap);
                 pRefreshEnv.Union(m_pFeature.Shape.Envelope);
                 if (lRefreshRefOffset > lMapVertextSize)
-                    pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                    pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
                 else
-                    pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                    pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
                 m_pActiveView.PartialRefresh(RefreshDrawPhase, null, pRefreshEnv);
                 //引发添加新节点的消息
                 if (this.OnEditEntityAddVertexNode != null)
-                    this.OnEditEntityAddVertexNode(pPoint, (int)(pPts.PointCount - 1));
+                    this.OnEditEntityAddVertexNode(pPoint, pPts.PointCount - 1);
             }
         }
 
@@ -1097,13 +1097,13 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 double lMapVertextSize = CommonUtil.GetVertexMapSize(m_pMap);
                 pRefreshEnv.Union(m_pFeature.Shape.Envelope);
                 if (lRefreshRefOffset > lMapVertextSize)
-                    pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                    pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
                 else
-                    pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                    pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
                 m_pActiveView.PartialRefresh(RefreshDrawPhase, null, pRefreshEnv);
                 //引发添加新节点的消息
                 if (this.OnEditEntityAddVertexNode != null)
-                    this.OnEditEntityAddVertexNode(pPoint, (int)(pPts.PointCount - 1));
+                    this.OnEditEntityAddVertexNode(pPoint, pPts.PointCount - 1);
             }
         }
 
@@ -1130,13 +1130,13 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 double lMapVertextSize = CommonUtil.GetVertexMapSize(m_pMap);
                 pRefreshEnv.Union(m_pFeature.Shape.Envelope);
                 if (lRefreshRefOffset > lMapVertextSize)
-                    pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                    pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
                 else
-                    pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                    pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
                 m_pActiveView.PartialRefresh(RefreshDrawPhase, null, pRefreshEnv);
                 //引发添加新节点的消息
                 if (this.OnEditEntityAddVertexNode != null)
-                    this.OnEditEntityAddVertexNode(pPoint, (int)(pPts.PointCount - 1));
+                    this.OnEditEntityAddVertexNode(pPoint, pPts.PointCount - 1);
             }
         }
 
@@ -1163,13 +1163,13 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 double lMapVertextSize = CommonUtil.GetVertexMapSize(m_pMap);
                 pRefreshEnv.Union(m_pFeature.Shape.Envelope);
                 if (lRefreshRefOffset > lMapVertextSize)
-                    pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                    pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
                 else
-                    pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                    pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
                 m_pActiveView.PartialRefresh(RefreshDrawPhase, null, pRefreshEnv);
                 //引发添加新节点的消息
                 if (this.OnEditEntityAddVertexNode != null)
-                    this.OnEditEntityAddVertexNode(pPoint, (int)(pPts.PointCount - 1));
+                    this.OnEditEntityAddVertexNode(pPoint, pPts.PointCount - 1);
             }
         }
 
@@ -1196,13 +1196,13 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 double lMapVertextSize = CommonUtil.GetVertexMapSize(m_pMap);
                 pRefreshEnv.Union(m_pFeature.Shape.Envelope);
                 if (lRefreshRefOffset > lMapVertextSize)
-                    pRefreshEnv.Expand((double)lRefreshRefOffset, (double)lRefreshRefOffset, false);
+                    pRefreshEnv.Expand(lRefreshRefOffset, lRefreshRefOffset, false);
                 else
-                    pRefreshEnv.Expand((double)lMapVertextSize, (double)lMapVertextSize, false);
+                    pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
                 m_pActiveView.PartialRefresh(RefreshDrawPhase, null, pRefreshEnv);
                 //引发添加新节点的消息
                 if (this.OnEditEntityAddVertexNode != null)
-                    this.OnEditEntityAddVertexNode(pPoint, (int)(pPts.PointCount - 1));
+                    this.OnEditEntityAddVertexNode(pPoint, pPts.PointCount - 1);
             }
         }
 

@@ -369,14 +369,14 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             int i;
             for (i = 0; i < pPnts1.PointCount; i++)
             {
-                object objExist = (object)(i - 1);
+                object objExist = i - 1;
                 pPnts.AddPoint(pPnts1.get_Point(i), ref m_OptionalValue, ref objExist);
             }
             int index = i - 1;
             pPnts1 = pTempLine2 as IPointCollection;
             for (i = 1; i < pPnts1.PointCount; i++)
             {
-                object objExist = (object)(index + i - 1);
+                object objExist = index + i - 1;
                 pPnts.AddPoint(pPnts1.get_Point(i), ref m_OptionalValue, ref objExist);
             }
             pLine = pPnts as IPolyline;

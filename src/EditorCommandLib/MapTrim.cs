@@ -49,7 +49,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 {
                     IFeatureLayer vFeatLayer = (IFeatureLayer)this.m_pMap.get_Layer(i);
 
-                    if (vFeatLayer.FeatureClass.ShapeType.GetHashCode() == (int)esriGeometryType.esriGeometryPolyline &&
+                    if (vFeatLayer.FeatureClass.ShapeType == esriGeometryType.esriGeometryPolyline &&
                         vFeatLayer.Visible == true)
                     {
                         this.m_pArrayLineLayer.Add(vFeatLayer);

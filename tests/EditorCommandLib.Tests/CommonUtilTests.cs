@@ -72,7 +72,7 @@ namespace EditorCommandLib.Tests
             double mapUnitsPerPoint = 1000.0 / (Px(1000, 0).X - Px(0, 0).X) * 96 / 72;   // 1 pt = 96/72 px
             Assert.InRange(CommonUtil.GetVertexMapSize(map) / (10 * mapUnitsPerPoint), 0.99, 1.01);
             Assert.Equal(0, CommonUtil.GetLayerRefreshExpandSize((IGeoFeatureLayer)Host.LineLayer, map));
-            ((IGeoFeatureLayer)Host.LineLayer).Renderer = new SimpleRendererClass { Symbol = (ISymbol)new SimpleLineSymbolClass { Width = 6 } };
+            ((IGeoFeatureLayer)Host.LineLayer).Renderer = new SimpleRendererClass { Symbol = new SimpleLineSymbolClass { Width = 6 } };
             Assert.InRange(CommonUtil.GetLayerRefreshExpandSize((IGeoFeatureLayer)Host.LineLayer, map) / (6 * mapUnitsPerPoint), 0.99, 1.01);
         }
     }

@@ -498,9 +498,9 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                         dExpandSize = GetSymbolExpandSize(pSym);
                     }
 
-                    for (int p = 0; p < pUVR.ValueCount; p++)
+                    for (int i = 0; i < pUVR.ValueCount; i++)
                     {
-                        string strValue = pUVR.get_Value(p);
+                        string strValue = pUVR.get_Value(i);
                         ISymbol pSym = pUVR.get_Symbol(strValue);
 
                         double dTmp = GetSymbolExpandSize(pSym);

@@ -29,18 +29,18 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
         #region 事件处理 ------------------------------------------------
 
-        private ModifyGeometryDele o;
+        private ModifyGeometryDele m_OnEditEntityModifyGeometry;
         public override event ModifyGeometryDele OnEditEntityModifyGeometry
         {
-            add { o += new ModifyGeometryDele(value); }
-            remove { o -= new ModifyGeometryDele(value); }
+            add { m_OnEditEntityModifyGeometry += new ModifyGeometryDele(value); }
+            remove { m_OnEditEntityModifyGeometry -= new ModifyGeometryDele(value); }
         }
 
-        private EditedFeatureChangedDele p;
+        private EditedFeatureChangedDele m_OnEditedFeatureChanged;
         public override event EditedFeatureChangedDele OnEditedFeatureChanged
         {
-            add { p += new EditedFeatureChangedDele(value); }
-            remove { p -= new EditedFeatureChangedDele(value); }
+            add { m_OnEditedFeatureChanged += new EditedFeatureChangedDele(value); }
+            remove { m_OnEditedFeatureChanged -= new EditedFeatureChangedDele(value); }
         }
 
         #endregion --------------------------------------------------------
@@ -137,16 +137,16 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                         m_pMap.SelectFeature(pFeatureLayer, pFeature);
                         pEnv.Union(pFeature.Shape.Envelope);
 
-                        double dV1 = CommonUtil.GetLayerRefreshExpandSize((IGeoFeatureLayer)pFeatureLayer, m_pMap);
-                        double dV2 = CommonUtil.GetVertexMapSize(m_pMap);
-                        if (dV1 > dV2)
-                            pEnv.Expand(dV1, dV1, false);
+                        double dLayerExpandSize = CommonUtil.GetLayerRefreshExpandSize((IGeoFeatureLayer)pFeatureLayer, m_pMap);
+                        double dVertexSize = CommonUtil.GetVertexMapSize(m_pMap);
+                        if (dLayerExpandSize > dVertexSize)
+                            pEnv.Expand(dLayerExpandSize, dLayerExpandSize, false);
                         else
-                            pEnv.Expand(dV2, dV2, false);
+                            pEnv.Expand(dVertexSize, dVertexSize, false);
 
                         m_pActiveView.PartialRefresh(esriViewDrawPhase.esriViewGeoSelection | esriViewDrawPhase.esriViewGraphics, null, pEnv);
 
-                        if (p != null) p(pFeature, m_pFeature);
+                        if (m_OnEditedFeatureChanged != null) m_OnEditedFeatureChanged(pFeature, m_pFeature);
 
                         m_pFeature = pFeature;
 
@@ -205,9 +205,9 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                                     m_pActiveView.PartialRefresh(esriViewDrawPhase.esriViewGraphics, null, pEnv);// //重画保存的CAD图形
 
                                     ////调用关联图层图形修改方法
-                                    if (o != null)
+                                    if (m_OnEditEntityModifyGeometry != null)
                                     {
-                                        o(m_pFeature, pPlLine1);
+                                        m_OnEditEntityModifyGeometry(m_pFeature, pPlLine1);
                                     }
 
                                     m_CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StopEditOperation();
@@ -229,9 +229,9 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                                     m_pActiveView.PartialRefresh(esriViewDrawPhase.esriViewGraphics, null, pEnv);
 
                                     ////调用关联图层图形修改方法
-                                    if (o != null)
+                                    if (m_OnEditEntityModifyGeometry != null)
                                     {
-                                        o(m_pFeature, pPolygon1);
+                                        m_OnEditEntityModifyGeometry(m_pFeature, pPolygon1);
                                     }
 
                                     m_CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StopEditOperation();

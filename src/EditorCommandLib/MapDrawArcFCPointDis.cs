@@ -25,7 +25,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
         private INewLineFeedback m_pCtrlLineFeedback = null;
         private IArray m_pPointArray = null;
 
-        #region 构造函数 构造函数
+        #region 构造函数
 
         /// <summary>
         /// 构造函数
@@ -191,24 +191,24 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 {
                     return;
                 }
-                IPoint pointCenter = m_pPointArray.get_Element(0) as IPoint;
-                IPoint pointTo = m_pPointArray.get_Element(1) as IPoint;
+                IPoint pointFrom = m_pPointArray.get_Element(0) as IPoint;
+                IPoint pointCenter = m_pPointArray.get_Element(1) as IPoint;
 
-                IPolyline pCenterToLine = new PolylineClass();
-                pCenterToLine.FromPoint = pointCenter;
-                pCenterToLine.ToPoint = pointTo;
+                IPolyline pRadiusLine = new PolylineClass();
+                pRadiusLine.FromPoint = pointFrom;
+                pRadiusLine.ToPoint = pointCenter;
 
                 IPolyline pray = new PolylineClass();
-                pray.FromPoint = pointCenter;
+                pray.FromPoint = pointFrom;
                 pray.ToPoint = pPoint;
                 double dbDis = pray.Length;
-                if (dbDis >= 2 * Math.PI * pCenterToLine.Length)
+                if (dbDis >= 2 * Math.PI * pRadiusLine.Length)
                 {
-                    dbDis = 2 * Math.PI * pCenterToLine.Length;
+                    dbDis = 2 * Math.PI * pRadiusLine.Length;
                 }
                 //generate arc
                 IConstructCircularArc constructArc = new CircularArcClass();
-                constructArc.ConstructArcDistance(pointTo, pointCenter, true, dbDis);
+                constructArc.ConstructArcDistance(pointCenter, pointFrom, true, dbDis);
                 ICircularArc circularArc = constructArc as ICircularArc;
                 ISegmentCollection pline = new PolylineClass();
                 object Missing = System.Reflection.Missing.Value;
@@ -222,7 +222,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 }
                 else
                     m_pArcLineFeedback.Stop();
-                m_pArcLineFeedback.Start(ArcLine, pointCenter);
+                m_pArcLineFeedback.Start(ArcLine, pointFrom);
             }
             catch (Exception)
             {

@@ -203,8 +203,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 }
 
                 ISegmentCollection newPolyline = new PolylineClass();//临时存储产生的虚拟线
-                object m_nothing = System.Reflection.Missing.Value;
-                newPolyline.AddSegment(pNewGemotry as ISegment, ref m_nothing, ref m_nothing);
+                object missing = System.Reflection.Missing.Value;
+                newPolyline.AddSegment(pNewGemotry as ISegment, ref missing, ref missing);
 
                 IPolyline pPolyline = newPolyline as IPolyline;
 

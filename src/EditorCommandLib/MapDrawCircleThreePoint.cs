@@ -211,11 +211,11 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                     return;
                 }
 
-                IZAware ip = pPolyline as IZAware;
-                ip.ZAware = true;
+                IZAware pZAware = pPolyline as IZAware;
+                pZAware.ZAware = true;
 
-                IZ z = pPolyline as IZ;
-                z.SetConstantZ(0);
+                IZ pZ = pPolyline as IZ;
+                pZ.SetConstantZ(0);
 
                 CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StartEditOperation();
                 IFeature pFeature = CurEditorBus.CurEditorControllerUI.CurEditedFeatLayer.FeatureClass.CreateFeature();

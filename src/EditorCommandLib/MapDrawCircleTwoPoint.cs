@@ -55,7 +55,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
         #endregion
 
-        #region #region 公开方法
+        #region 公开方法
 
         /// <summary>
         /// 向导初始化 
@@ -221,11 +221,11 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                     return;
                 }
 
-                IZAware ip = pPolyline as IZAware;
-                ip.ZAware = true;
+                IZAware pZAware = pPolyline as IZAware;
+                pZAware.ZAware = true;
 
-                IZ z = pPolyline as IZ;
-                z.SetConstantZ(0);
+                IZ pZ = pPolyline as IZ;
+                pZ.SetConstantZ(0);
 
                 IFeatureLayer pFeatLayer = CurEditorBus.CurEditorControllerUI.CurEditedFeatLayer;
                 CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StartEditOperation();

@@ -185,8 +185,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 {
                     m_pDisplayFeedback = new MovePolygonFeedbackClass();
                     m_pDisplayFeedback.Display = m_pScreenDisplay;
-                    IMovePolygonFeedback m_pMovePF = (IMovePolygonFeedback)m_pDisplayFeedback;
-                    m_pMovePF.Start((IPolygon)m_pFeature.Shape, pPoint);
+                    IMovePolygonFeedback pMovePF = (IMovePolygonFeedback)m_pDisplayFeedback;
+                    pMovePF.Start((IPolygon)m_pFeature.Shape, pPoint);
                 }
 
                 if ((!m_IsVertexSelect) && (!m_IsCanMove) || m_IsInTol)
@@ -357,16 +357,16 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                         if (LayerRefreshExpandSize > ExpandSize) pEnvelope.Expand(LayerRefreshExpandSize, LayerRefreshExpandSize, false);
                         else pEnvelope.Expand(ExpandSize, ExpandSize, false);
 
-                        IPolygon pPointsNew2 = m_pPolygonMovePF.Stop();
-                        IZAware pZaware = (IZAware)pPointsNew2;
+                        IPolygon pNewPolygon = m_pPolygonMovePF.Stop();
+                        IZAware pZaware = (IZAware)pNewPolygon;
                         pZaware.ZAware = true;
-                        if (!IsGeometryValid((IPolygon4)pPointsNew2))
+                        if (!IsGeometryValid((IPolygon4)pNewPolygon))
                         {
                             m_pPolygonMovePF = null;
                             throw new Exception("当前修改的面对象不符合几何规则");
                         }
 
-                        m_pFeature.Shape = pPointsNew2;
+                        m_pFeature.Shape = pNewPolygon;
 
                         CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StartEditOperation();
                         m_pFeature.Store();
@@ -375,7 +375,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                         m_pPolygonMovePF = null;
                         m_pActiveView.PartialRefresh(esriViewDrawPhase.esriViewGeography | esriViewDrawPhase.esriViewGeoSelection | esriViewDrawPhase.esriViewGraphics, null, pEnvelope);
 
-                        CommonUtil.DrawVertex(m_pActiveView, pPointsNew2);
+                        CommonUtil.DrawVertex(m_pActiveView, pNewPolygon);
                         m_SelVertexEle = null;
 
                         pEnvelope = m_pFeature.Shape.Envelope;
@@ -388,18 +388,18 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                         {
                             OnEditEntityModifyVertexNode(pPoint, m_lngSegIndex);  //现在返回的点是鼠标当前点
                         }
-                        if (OnEditEntityModifyGeometry != null) OnEditEntityModifyGeometry(m_pFeature, pPointsNew2);
+                        if (OnEditEntityModifyGeometry != null) OnEditEntityModifyGeometry(m_pFeature, pNewPolygon);
                     }
                     else if (m_pDisplayFeedback != null)
                     {
                         IMovePolygonFeedback plfMove = (IMovePolygonFeedback)m_pDisplayFeedback;
-                        IPolygon polyline = plfMove.Stop();
+                        IPolygon pPolygon = plfMove.Stop();
 
                         pEnvelope = m_pFeature.Shape.Envelope;
                         if (LayerRefreshExpandSize > ExpandSize) pEnvelope.Expand(LayerRefreshExpandSize, LayerRefreshExpandSize, false);
                         else pEnvelope.Expand(ExpandSize, ExpandSize, false);
 
-                        m_pFeature.Shape = polyline;
+                        m_pFeature.Shape = pPolygon;
 
                         CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StartEditOperation();
                         m_pFeature.Store();
@@ -409,7 +409,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
                         m_pActiveView.PartialRefresh(esriViewDrawPhase.esriViewGeography | esriViewDrawPhase.esriViewGeoSelection | esriViewDrawPhase.esriViewGraphics, null, pEnvelope);
 
-                        CommonUtil.DrawVertex(m_pActiveView, polyline);
+                        CommonUtil.DrawVertex(m_pActiveView, pPolygon);
                         m_SelVertexEle = null;
 
                         pEnvelope = m_pFeature.Shape.Envelope;
@@ -418,7 +418,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
                         m_pActiveView.PartialRefresh(esriViewDrawPhase.esriViewGeography | esriViewDrawPhase.esriViewGeoSelection | esriViewDrawPhase.esriViewGraphics, null, pEnvelope);
 
-                        if (OnEditEntityModifyGeometry != null) OnEditEntityModifyGeometry(m_pFeature, polyline);
+                        if (OnEditEntityModifyGeometry != null) OnEditEntityModifyGeometry(m_pFeature, pPolygon);
                     }
                 }
                 else
@@ -893,28 +893,28 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                     System.Windows.Forms.MessageBox.Show("当前选中图元为空");
                     return;
                 }
-                bool bIsNewPart = false;
+                bool bSplitHappened = false;
                 int intNewPartIndex;
                 int intNewPointIndex;
-                bool blnOn = false;
+                bool bRightSide = false;
                 double dblHitdist = -1;
 
-                IPolygon pPoints = (IPolygon)m_pFeature.ShapeCopy;
+                IPolygon pPolygon = (IPolygon)m_pFeature.ShapeCopy;
 
-                pPoints.SplitAtPoint(m_pNewPoint, true, false, out bIsNewPart, out intNewPartIndex, out intNewPointIndex);
+                pPolygon.SplitAtPoint(m_pNewPoint, true, false, out bSplitHappened, out intNewPartIndex, out intNewPointIndex);
 
                 IPoint pNewPoint = new PointClass();
-                IHitTest pHitTest = (IHitTest)pPoints;
+                IHitTest pHitTest = (IHitTest)pPolygon;
                 pHitTest.HitTest(m_pNewPoint, m_pActiveView.Extent.Width / 200,
                                  esriGeometryHitPartType.esriGeometryPartVertex,
                                  pNewPoint, ref dblHitdist, ref intNewPartIndex,
-                                 ref intNewPointIndex, ref blnOn);
+                                 ref intNewPointIndex, ref bRightSide);
 
-                m_pFeature.Shape = pPoints;
+                m_pFeature.Shape = pPolygon;
                 CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StartEditOperation();
                 m_pFeature.Store();
                 CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StopEditOperation();
-                CommonUtil.DrawVertex(m_pActiveView, pPoints);
+                CommonUtil.DrawVertex(m_pActiveView, pPolygon);
                 m_SelVertexEle = null;
 
                 IEnvelope pEnvelope = new EnvelopeClass();

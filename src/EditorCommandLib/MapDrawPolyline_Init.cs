@@ -22,7 +22,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
         private INewLineFeedback m_pPolylineFB;
         private int m_PointIdx = 0;
 
-        #region MapDrawPolyline_Int Member
+        #region MapDrawPolyline_Init Member
         #region EditorCmdToolBase Member
         public MapDrawPolyline()
         {

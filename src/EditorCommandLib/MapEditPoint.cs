@@ -171,12 +171,12 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 else
                 {
                     IEnvelope pEnvelope = new EnvelopeClass();
-                    IPoint pScrenPt = null;
+                    IPoint pMapPoint = null;
                     IFeatureLayer pFeatureLayer = this.m_CurEditorBus.CurEditorControllerUI.CurEditedFeatLayer;
                     double dExpandSize = CommonUtil.GetLayerRefreshExpandSize(pFeatureLayer as IGeoFeatureLayer, this.m_pMap);
-                    pScrenPt = this.m_pActiveView.ScreenDisplay.DisplayTransformation.ToMapPoint(x, y);
+                    pMapPoint = this.m_pActiveView.ScreenDisplay.DisplayTransformation.ToMapPoint(x, y);
                     double dSearchTollerance = this.m_pActiveView.Extent.Width / 200;
-                    IFeature pFeature = frmFeatureSelection.SelectFeature(pFeatureLayer, pScrenPt, dSearchTollerance, this.m_pActiveView);
+                    IFeature pFeature = frmFeatureSelection.SelectFeature(pFeatureLayer, pMapPoint, dSearchTollerance, this.m_pActiveView);
                     if (pFeature != null)
                     {
                         if (this.m_pFeature != null)//若已选择有图元则清空,重新绘制刷新视图
@@ -338,9 +338,9 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
         /// <returns></returns>
         private bool IsNearToFeature(IPoint pPoint, IFeature pFeature, IActiveView pActiveView)
         {
-            IPoint InPoint2 = (IPoint)pFeature.ShapeCopy;
+            IPoint pJudgePoint = (IPoint)pFeature.ShapeCopy;
             //如果距离小于视图宽度的1/200
-            if (TwoPointDistance(pPoint, InPoint2) < pActiveView.Extent.Width / 200)
+            if (TwoPointDistance(pPoint, pJudgePoint) < pActiveView.Extent.Width / 200)
                 return true;
             else
                 return false;
@@ -368,12 +368,12 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             {
                 return 0;
             }
-            IPointCollection m_edgePointCollection;
-            m_edgePointCollection = new PolylineClass();
-            object obj = Missing.Value;
-            m_edgePointCollection.AddPoint(InPoint1, ref obj, ref obj);
-            m_edgePointCollection.AddPoint(InPoint2, ref obj, ref obj);
-            IPolyline polyline = m_edgePointCollection as IPolyline;
+            IPointCollection pPointCollection;
+            pPointCollection = new PolylineClass();
+            object missing = Missing.Value;
+            pPointCollection.AddPoint(InPoint1, ref missing, ref missing);
+            pPointCollection.AddPoint(InPoint2, ref missing, ref missing);
+            IPolyline polyline = pPointCollection as IPolyline;
             return polyline.Length;
 }
 

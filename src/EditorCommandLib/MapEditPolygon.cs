@@ -138,15 +138,15 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
             if (this.m_pFeature != null)
             {
-                IEnvelope m_pEnv = new EnvelopeClass();
+                IEnvelope pExpEnv = new EnvelopeClass();
                 IFeatureLayer pFeatLayer = base.CurEditorBus.CurEditorControllerUI.CurEditedFeatLayer;
                 double pFeatureLayerRefreshSize = CommonUtil.GetLayerRefreshExpandSize(pFeatLayer as IGeoFeatureLayer, this.m_pMap);
                 double dblVertexSize = CommonUtil.GetVertexMapSize(this.m_pMap);
-                m_pEnv.Union(this.m_pFeature.Shape.Envelope);
+                pExpEnv.Union(this.m_pFeature.Shape.Envelope);
                 if (pFeatureLayerRefreshSize > dblVertexSize)
-                    m_pEnv.Expand(pFeatureLayerRefreshSize, pFeatureLayerRefreshSize, false);
+                    pExpEnv.Expand(pFeatureLayerRefreshSize, pFeatureLayerRefreshSize, false);
                 else
-                    m_pEnv.Expand(dblVertexSize, dblVertexSize, false);
+                    pExpEnv.Expand(dblVertexSize, dblVertexSize, false);
                 this.m_pActiveView.GraphicsContainer.DeleteAllElements();
                 base.CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StartEditOperation();
                 m_pFeature.Delete();
@@ -156,7 +156,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 m_IsInTol = false;
                 m_MouseCursor = ResIco.wsnormal.Handle.ToInt32();
                 m_pMap.ClearSelection();
-                this.m_pActiveView.PartialRefresh(ESRI.ArcGIS.Carto.esriViewDrawPhase.esriViewGeography | ESRI.ArcGIS.Carto.esriViewDrawPhase.esriViewGeoSelection | ESRI.ArcGIS.Carto.esriViewDrawPhase.esriViewGraphics, null, m_pEnv);
+                this.m_pActiveView.PartialRefresh(ESRI.ArcGIS.Carto.esriViewDrawPhase.esriViewGeography | ESRI.ArcGIS.Carto.esriViewDrawPhase.esriViewGeoSelection | ESRI.ArcGIS.Carto.esriViewDrawPhase.esriViewGraphics, null, pExpEnv);
                 if (this.OnFeatureDeleted != null)
                     OnFeatureDeleted(this.m_pFeature);
                 this.m_pFeature = null;
@@ -537,8 +537,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 m_pFeature.Shape = pPointColl as IGeometry;
                 m_pFeature.Store();
                 base.CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StopEditOperation();
-                IPolygon PolylineAll = pPointColl as IPolygon;
-                CommonUtil.DrawVertex(m_pActiveView, PolylineAll);
+                IPolygon pPolygon = pPointColl as IPolygon;
+                CommonUtil.DrawVertex(m_pActiveView, pPolygon);
                 m_SelVertexEle = null;
                 IEnvelope pExpEnv = new ESRI.ArcGIS.Geometry.EnvelopeClass();
                 IFeatureLayer pFeatLayer = base.CurEditorBus.CurEditorControllerUI.CurEditedFeatLayer;
@@ -576,11 +576,11 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                     pExpEnv.Expand(dblVertexSize, dblVertexSize, false);
                 object before = System.Reflection.Missing.Value;
                 pointCol.RemovePoints(OldVertexIndex, 1);
-                IPolygon PolylineAll = pointCol as IPolygon;
-                if (!PolylineAll.IsClosed)
+                IPolygon pPolygon = pointCol as IPolygon;
+                if (!pPolygon.IsClosed)
                 {
-                    PolylineAll.Close();
-                    pointCol = PolylineAll as IPointCollection;
+                    pPolygon.Close();
+                    pointCol = pPolygon as IPointCollection;
                 }
                 base.CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StartEditOperation();
                 m_pFeature.Shape = pointCol as IGeometry;
@@ -615,8 +615,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             m_pFeature.Store();
             base.CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StopEditOperation();
             m_pActiveView.PartialRefresh(ESRI.ArcGIS.Carto.esriViewDrawPhase.esriViewGeography | ESRI.ArcGIS.Carto.esriViewDrawPhase.esriViewGeoSelection | ESRI.ArcGIS.Carto.esriViewDrawPhase.esriViewGraphics, null, pExpEnv);
-            IPolygon ShowVertexPolyline = pPointCol as IPolygon;
-            CommonUtil.DrawVertex(m_pActiveView, ShowVertexPolyline);
+            IPolygon pPolygon = pPointCol as IPolygon;
+            CommonUtil.DrawVertex(m_pActiveView, pPolygon);
             m_SelVertexEle = null;
             pExpEnv = m_pFeature.Shape.Envelope;
             if (pFeatureLayerRefreshSize > dblVertexSize)
@@ -725,7 +725,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 pExpEnv.Expand(dblLayerSize, dblLayerSize, false);
             else
                 pExpEnv.Expand(dblVertexSize, dblVertexSize, false);
-            IPoint endpoint = pPointCol.get_Point(m_lngSegIndex);
+            IPoint deleteVertex = pPointCol.get_Point(m_lngSegIndex);
             pPointCol.RemovePoints(m_lngSegIndex, 1);
             pPointCol.UpdatePoint(pPointCol.PointCount - 1, pPointCol.get_Point(0));
             IPolygon pPoly = pPointCol as IPolygon;
@@ -737,7 +737,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             m_SelVertexEle = null;
             m_pActiveView.PartialRefresh(ESRI.ArcGIS.Carto.esriViewDrawPhase.esriViewGeography | ESRI.ArcGIS.Carto.esriViewDrawPhase.esriViewGeoSelection | ESRI.ArcGIS.Carto.esriViewDrawPhase.esriViewGraphics, null, pExpEnv);
             if (this.OnEditEntityDeleteVertexNode != null)
-                OnEditEntityDeleteVertexNode(endpoint, m_lngSegIndex);
+                OnEditEntityDeleteVertexNode(deleteVertex, m_lngSegIndex);
         }
 
         /// <summary>
@@ -808,11 +808,11 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             IPolyline pLine = pTop.Boundary as IPolyline;
             ICurve pCurve = pLine as ICurve;
             IPoint pPt = new PointClass();
-            double pDist = -1;
-            bool pbo = false;
-            double pOffset = -1;
-            pCurve.QueryPointAndDistance(esriSegmentExtension.esriNoExtension, pPoint, false, pPt, ref pOffset, ref pDist, ref pbo);
-            return pDist;
+            double dblDist = -1;
+            bool bRightSide = false;
+            double dblDistAlongCurve = -1;
+            pCurve.QueryPointAndDistance(esriSegmentExtension.esriNoExtension, pPoint, false, pPt, ref dblDistAlongCurve, ref dblDist, ref bRightSide);
+            return dblDist;
         }
 
 

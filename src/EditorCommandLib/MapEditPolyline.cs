@@ -365,17 +365,17 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             else
                 pRefreshEnv.Expand(lMapVertextSize, lMapVertextSize, false);
 
-            bool isRHSide = false;
+            bool bSplitHappened = false;
             int lAtPathIndex = -1;
             int lAtVertexIndex = -1;
-            double pDistFromStart = -1;
-            bool lHitWhere = false;
+            double dblHitDist = -1;
+            bool bRightSide = false;
             IPolyline pTempTrackPolyLine = (IPolyline)m_pFeature.ShapeCopy;
-            pTempTrackPolyLine.SplitAtPoint(m_pNewPoint, true, false, out isRHSide, out lAtPathIndex, out lAtVertexIndex);
+            pTempTrackPolyLine.SplitAtPoint(m_pNewPoint, true, false, out bSplitHappened, out lAtPathIndex, out lAtVertexIndex);
             IPoint pOldInsertPt = new ESRI.ArcGIS.Geometry.PointClass();
             IHitTest pHitTest = (IHitTest)pTempTrackPolyLine;
             pHitTest.HitTest(m_pNewPoint, (m_pActiveView.Extent.Width / 200), esriGeometryHitPartType.esriGeometryPartVertex,
-                            pOldInsertPt, ref pDistFromStart, ref lAtPathIndex, ref lAtVertexIndex, ref lHitWhere);
+                            pOldInsertPt, ref dblHitDist, ref lAtPathIndex, ref lAtVertexIndex, ref bRightSide);
 
             m_pFeature.Shape = pTempTrackPolyLine;
 

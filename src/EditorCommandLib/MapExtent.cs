@@ -329,10 +329,10 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             pZAware = (IZAware)pPnt2;
             pZAware.ZAware = true;
             IPointCollection pPntCollection = (IPointCollection)pCrossLine;
-            bool bRightSide;
+            bool bSplitHappened;
             int iPartIndex;
             int iSegmentIndex;
-            pCrossLine.SplitAtPoint(pPnt, true, false, out bRightSide, out iPartIndex, out iSegmentIndex);
+            pCrossLine.SplitAtPoint(pPnt, true, false, out bSplitHappened, out iPartIndex, out iSegmentIndex);
             pPnt1 = pPntCollection.get_Point(Math.Max(iSegmentIndex - 1, 0));
             pPnt2 = pPntCollection.get_Point(Math.Min(iSegmentIndex + 1, pPntCollection.PointCount - 1));
             double LineHeight = pPnt2.Z - pPnt1.Z;
@@ -362,10 +362,10 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             m_RayPointArr.RemoveAll();
             IPointCollection pPointCollection = ((IPointCollection)pPolyline);
             IPoint toPnt = pPolyline.ToPoint;
-            double fPntDis = GetTwoPointDis(toPnt, pPntMouse);
-            IPoint DomnPnt = pPolyline.FromPoint;
-            double tPntDis = GetTwoPointDis(DomnPnt, pPntMouse);
-            if (tPntDis > fPntDis)
+            double tPntDis = GetTwoPointDis(toPnt, pPntMouse);
+            IPoint fromPnt = pPolyline.FromPoint;
+            double fPntDis = GetTwoPointDis(fromPnt, pPntMouse);
+            if (fPntDis > tPntDis)
             {
                 m_IsToPnt = true;
                 m_RayPointArr.Add(pPointCollection.get_Point(pPointCollection.PointCount - 2));

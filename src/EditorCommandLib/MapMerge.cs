@@ -160,15 +160,15 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                                 string connMode = ConnectMode(m_FstPLine, m_SndPLine, tol1);
                                 if (connMode != "NO")
                                 {
-                                    int fldIndex = -1;
+                                    int iMergeMode = -1;
                                     FrmSelectFea pFrm = new FrmSelectFea(m_FstFeature, m_SndFeature, m_pMap);
                                     if (pFrm.ShowDialog() == DialogResult.OK)
                                     {
-                                        fldIndex = pFrm.m_ReturnModel;
+                                        iMergeMode = pFrm.m_ReturnModel;
                                     }
                                     pFrm.Dispose();
 
-                                    if (fldIndex != -1)
+                                    if (iMergeMode != -1)
                                     {
                                         if (DialogResult.Yes == MessageBox.Show("你确信要这两个图元吗？", "系统提示！", MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk))
                                         {
@@ -178,7 +178,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                                             pLine = ConnectLine(m_FstPLine, m_SndPLine, connMode);
                                             m_CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.StartEditOperation();
                                             IFeature pNewFea = m_Layer.FeatureClass.CreateFeature();
-                                            MergeFieldValue(m_FstFeature, m_SndFeature, pNewFea, fldIndex);
+                                            MergeFieldValue(m_FstFeature, m_SndFeature, pNewFea, iMergeMode);
                                             pNewFea.Shape = pLine;
                                             pNewFea.Store();
 
@@ -363,21 +363,21 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 pTempLine2 = pLine2;
                 pTempLine2.ReverseOrientation();
             }
-            object m_OptionalValue = Type.Missing;
+            object missing = Type.Missing;
 
             pPnts1 = pTempLine1 as IPointCollection;
             int i;
             for (i = 0; i < pPnts1.PointCount; i++)
             {
-                object objExist = i - 1;
-                pPnts.AddPoint(pPnts1.get_Point(i), ref m_OptionalValue, ref objExist);
+                object objAfter = i - 1;
+                pPnts.AddPoint(pPnts1.get_Point(i), ref missing, ref objAfter);
             }
             int index = i - 1;
             pPnts1 = pTempLine2 as IPointCollection;
             for (i = 1; i < pPnts1.PointCount; i++)
             {
-                object objExist = index + i - 1;
-                pPnts.AddPoint(pPnts1.get_Point(i), ref m_OptionalValue, ref objExist);
+                object objAfter = index + i - 1;
+                pPnts.AddPoint(pPnts1.get_Point(i), ref missing, ref objAfter);
             }
             pLine = pPnts as IPolyline;
            

@@ -129,18 +129,18 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
                     IFeatureLayer pFeatLayer = m_CurEditorBus.CurEditorControllerUI.CurEditedFeatLayer;
 
-                    IFeature ifeature = CommonUtil.FindFeatureByLayer(tol, m_pActiveView, pMapPoint, pFeatLayer);
-                    if (ifeature != null)
+                    IFeature pFeature = CommonUtil.FindFeatureByLayer(tol, m_pActiveView, pMapPoint, pFeatLayer);
+                    if (pFeature != null)
                     {
                         //清空之前选择 并选中当前图元
                         m_pMap.ClearSelection();
-                        m_pMap.SelectFeature(pFeatLayer, ifeature);
+                        m_pMap.SelectFeature(pFeatLayer, pFeature);
                         m_pActiveView.PartialRefresh(esriViewDrawPhase.esriViewGeoSelection, null, null);
                         //图元切换触发
                         if (OnEditedFeatureChanged != null)
-                            OnEditedFeatureChanged(ifeature, m_pFeature);
+                            OnEditedFeatureChanged(pFeature, m_pFeature);
 
-                        m_pFeature = ifeature;
+                        m_pFeature = pFeature;
                         if (!m_LayerCanBeEditedControl.IsInputFeatureCanBeEdited(m_pFeature))
                         {
                             MessageBox.Show("此图元不能修改!", "系统提示", MessageBoxButtons.OK);

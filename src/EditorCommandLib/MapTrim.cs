@@ -396,10 +396,10 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             IPoint pTempPoint = new ESRI.ArcGIS.Geometry.PointClass();
             double distance = -1;
             double distAlongCurve = 0;
-            bool flag = true;
+            bool bRightSide = true;
 
             // 目标点距离线要素的距离
-            pLine.QueryPointAndDistance(esriSegmentExtension.esriNoExtension, pInPoint, false, pTempPoint, ref distAlongCurve, ref distance, ref flag);
+            pLine.QueryPointAndDistance(esriSegmentExtension.esriNoExtension, pInPoint, false, pTempPoint, ref distAlongCurve, ref distance, ref bRightSide);
             return distance;
         }
     }

@@ -43,11 +43,11 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             double dbX = 0.0;
             double dbY = 0.0;
             double dbZ = 0.0;
-            double d2 = TwoPointDistance(pPoint1, pPoint2);
-            if (d2 == 0) return null;
-            dbX = pPoint1.X + (ExtendLen + d2) * (pPoint2.X - pPoint1.X) / d2;
+            double dblDistance = TwoPointDistance(pPoint1, pPoint2);
+            if (dblDistance == 0) return null;
+            dbX = pPoint1.X + (ExtendLen + dblDistance) * (pPoint2.X - pPoint1.X) / dblDistance;
 
-            dbY = pPoint1.Y + (ExtendLen + d2) * (pPoint2.Y - pPoint1.Y) / d2;
+            dbY = pPoint1.Y + (ExtendLen + dblDistance) * (pPoint2.Y - pPoint1.Y) / dblDistance;
 
             double alfRa = Math.PI * (alf) / (180.0);
             dbZ = pPoint2.Z + ExtendLen * Math.Sin(alfRa);
@@ -74,12 +74,12 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             double dbY = 0.0;
             double dbZ = 0.0;
 
-            double d2 = TwoPointDistance(pPoint1, pPoint2);
-            if (d2 == 0) return null;
+            double dblDistance = TwoPointDistance(pPoint1, pPoint2);
+            if (dblDistance == 0) return null;
 
-            double dbl_L = Math.Sqrt(Math.Pow(pPoint2.X - pPoint1.X, 2) + Math.Pow(pPoint2.Y - pPoint1.Y, 2)) / d2;
+            double dbl_L = Math.Sqrt(Math.Pow(pPoint2.X - pPoint1.X, 2) + Math.Pow(pPoint2.Y - pPoint1.Y, 2)) / dblDistance;
             //Z坐标求值
-            dbZ = ((pPoint2.Z - pPoint1.Z) * ExtendLen) / d2 + pPoint2.Z;
+            dbZ = ((pPoint2.Z - pPoint1.Z) * ExtendLen) / dblDistance + pPoint2.Z;
 
             if (Azimuth)
             {
@@ -150,7 +150,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             double latRad_alf = Math.PI * (alf) / (180.0);
             double latRad_bta = Math.PI * (bta) / (180.0);
             dbX = pStartPoint.X + ((pStartPoint.Z - h1) / Math.Tan(latRad_alf)) * Math.Sin(latRad_bta);
-            dbY = pStartPoint.Y + +((pStartPoint.Z - h1) / Math.Tan(latRad_alf)) * Math.Cos(latRad_bta);
+            dbY = pStartPoint.Y + ((pStartPoint.Z - h1) / Math.Tan(latRad_alf)) * Math.Cos(latRad_bta);
             dbZ = h1;
             IPoint userPoint = new PointClass();
             userPoint.X = dbX;

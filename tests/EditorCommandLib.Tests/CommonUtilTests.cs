@@ -9,7 +9,7 @@ using Xunit;
 
 namespace EditorCommandLib.Tests
 {
-    /// <summary>Job 20: CommonUtil on the host's map and layers.</summary>
+    /// <summary>CommonUtil on the host's map and layers.</summary>
     public class CommonUtilTests : EditorTestBase
     {
         private static IPoint Pt(double x, double y) { IPoint p = new PointClass(); p.PutCoords(x, y); return p; }

@@ -24,12 +24,12 @@ namespace EditorCommandLib.Tests
 
             var v = Vertices(Features(Host.LineLayer).Single());
             Assert.True(v.Length > 5);
-            Assert.Equal(Vertices2(expected), v.SelectMany(p => new[] { p.X, p.Y }));
+            Assert.Equal(XYCoordinates(expected), v.SelectMany(p => new[] { p.X, p.Y }));
             Near(100, 100, v[0]);
             Near(500, 100, v[v.Length - 1]);
         }
 
-        private static double[] Vertices2(IPolyline line)
+        private static double[] XYCoordinates(IPolyline line)
         {
             var points = (IPointCollection)line;
             return Enumerable.Range(0, points.PointCount).Select(points.get_Point).SelectMany(p => new[] { p.X, p.Y }).ToArray();

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace EditorCommandLib.Tests
 {
-    /// <summary>Job 19: the property panel extends the selected line by survey data (MapEditPolyline's handlers).</summary>
+    /// <summary>The property panel extends the selected line by survey data (MapEditPolyline's handlers).</summary>
     public class PropertyPanelExtendTests : EditorTestBase
     {
         // Line (100,100,Z4) -> (x2,y2,Z10); azimuth is in degrees clockwise from north, grade in degrees.

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace EditorCommandLib.Tests
 {
-    /// <summary>Job 20: SpatialGeoOpUtil's branches not reached by the property panel (PropertyPanelExtendTests).</summary>
+    /// <summary>SpatialGeoOpUtil's branches not reached by the property panel (PropertyPanelExtendTests).</summary>
     public class SpatialGeoOpUtilTests
     {
         private static IPoint Pt(double x, double y, double z = 0) { IPoint p = new PointClass(); p.PutCoords(x, y); p.Z = z; return p; }

@@ -325,6 +325,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             PrintPreviewDialog pPreviewDialog = new PrintPreviewDialog();
             pPreviewDialog.Document = pPrintDoc;
             pPreviewDialog.ShowDialog();
+            pPreviewDialog.Dispose();
+            pPrintDoc.Dispose();
         }
 
         ///  <summary>
@@ -362,6 +364,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 IFeatureCursor pFeatureCursor = pFeatureClass.Search(pSpatiallFilter, false);
                 //返回游标指向的要素
                 pFeature = pFeatureCursor.NextFeature();
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(pFeatureCursor);
                 if (pFeature != null)
                     return pFeature;
                 pSpatiallFilter = null;
@@ -412,6 +415,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                     IFeatureCursor pFeatureCursor = pFeatureClass.Search(pSpatiallFilter, false);
                     //返回游标指向的要素
                     pFeature = pFeatureCursor.NextFeature();
+                    ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(pFeatureCursor);
                     if (pFeature != null)
                         return pFeature;
                 }

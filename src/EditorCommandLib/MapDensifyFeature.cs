@@ -186,7 +186,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                         if (frmPara.ShowDialog(m_pMapControl.Parent) == System.Windows.Forms.DialogResult.OK)
                         {
                             double dValue = frmPara.InputNum;
-                            frmPara.Close();
+                            frmPara.Dispose();
 
                             try
                             {
@@ -245,6 +245,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                                 MessageBox.Show("在" + Caption + "过程中发生错误:" + ex.Message + ",请重试", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             }
                         }
+                        else frmPara.Dispose();
                     }
                     else
                     {

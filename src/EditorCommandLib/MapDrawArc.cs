@@ -234,6 +234,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
                             if (m_pArrayPoint.Count == 2)
                             {
+                                if (m_frmPointCoor != null) m_frmPointCoor.Dispose();
                                 m_frmPointCoor = new frmPointCoor();
                                 m_frmPointCoor.OKBUTTON.Click += new EventHandler(OKBUTTON_Click);
                                 m_frmPointCoor.Show(this.m_ParentForm);
@@ -241,7 +242,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                             if (m_pArrayPoint.Count == 3)
                             {
 
-                                IPolyline vLine = m_pArcLineFeedback.Stop();
+                                IPolyline vLine = m_pArcLineFeedback == null ? null : m_pArcLineFeedback.Stop();
 
                                 if (vLine == null)
                                 {
@@ -366,6 +367,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             {
                 this.m_pActiveView.GraphicsContainer.DeleteAllElements();
                 this.m_pActiveView.PartialRefresh(esriViewDrawPhase.esriViewGeography | esriViewDrawPhase.esriViewGeoSelection | esriViewDrawPhase.esriViewGraphics, null, null);
+                if (this.m_pArcLineFeedback != null) this.m_pArcLineFeedback.Stop();
+                if (m_frmPointCoor != null) m_frmPointCoor.Hide();
                 this.m_pArcLineFeedback = null;
                 this.m_pArrayPoint = new ArrayClass();
             }
@@ -373,7 +376,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
         public override bool Deactivate()
         {
-            m_frmPointCoor.Close();
+            if (m_frmPointCoor != null) m_frmPointCoor.Close();
             m_frmPointCoor = null;
             return true;
         }

@@ -289,8 +289,12 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 m_pActiveView.PartialRefresh(esriViewDrawPhase.esriViewGeography, null, pEvlp);
                 #endregion
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                base.CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.AbortEditOperation();
+                m_pCtrlLineFeedback = null;
+                m_pArcLineFeedback = null;
+                MessageBox.Show("在" + Caption + "过程中发生错误:" + ex.Message + ",请重试", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
         }
 

@@ -208,7 +208,11 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
 
                 IPolyline pPolyline = newPolyline as IPolyline;
 
-                if (pPolyline.Length == 0) return;
+                if (pPolyline.Length == 0)
+                {
+                    m_pNewCircFeedback = null;
+                    return;
+                }
 
                 IZAware pZAware = newPolyline as IZAware;
                 pZAware.ZAware = true;
@@ -257,6 +261,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             }
             catch (Exception pError)
             {
+                base.CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.AbortEditOperation();
+                m_pNewCircFeedback = null;
                 EventLoggerFactory.GetLoggerFactory().FirstEventLogger.LogEvent(pError);
             }
         }

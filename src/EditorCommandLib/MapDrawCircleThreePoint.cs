@@ -241,9 +241,12 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 else pRefreshEnvelope.Expand(pVertexMapSize, pVertexMapSize, false);
                 m_pActiveView.PartialRefresh(esriViewDrawPhase.esriViewGeography, null, pRefreshEnvelope);//刷新当前控件
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
-
+                CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.AbortEditOperation();
+                m_pNewLineFeedback = null;
+                m_pCircleLineFeedback = null;
+                MessageBox.Show("在" + Caption + "过程中发生错误:" + ex.Message + ",请重试", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
         }
 

@@ -253,9 +253,12 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 m_pActiveView.PartialRefresh(esriViewDrawPhase.esriViewGeography, null, pRefreshEnvelope);//刷新当前控件
                 #endregion
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
-
+                CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.AbortEditOperation();
+                m_pCtrlLineFeedback = null;
+                m_pCircleLineFeedback = null;
+                MessageBox.Show("在" + Caption + "过程中发生错误:" + ex.Message + ",请重试", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
         }
         public override void OnKeyDown(int keyCode, int shift)
@@ -265,8 +268,10 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             {
                 m_pActiveView.GraphicsContainer.DeleteAllElements();
                 m_pActiveView.PartialRefresh(esriViewDrawPhase.esriViewGraphics, null, null);
+                if (m_pCtrlLineFeedback != null) m_pCtrlLineFeedback.Stop();
+                if (m_pCircleLineFeedback != null) m_pCircleLineFeedback.Stop();
                 m_pCtrlLineFeedback = null;
-                m_pCtrlLineFeedback = null;
+                m_pCircleLineFeedback = null;
                 m_pPrePoint = null;
             }
         }

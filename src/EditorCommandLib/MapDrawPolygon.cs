@@ -217,6 +217,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                         m_pPolygonFB = new NewPolygonFeedbackClass();
                         m_pPolygonFB.Display = m_pActiveView.ScreenDisplay;
                         m_pPolygonFB.Start(pPoint);
+                        m_lngSegIndex = 0;
                         if (OnEditEntityAddVertexNode != null) OnEditEntityAddVertexNode(pPoint, m_lngSegIndex);
                     }
                     else
@@ -700,7 +701,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 if (m_pFeature != null && m_pFeature.ShapeCopy != null)
                 {
                     IPointCollection pPointCol = (IPointCollection)m_pFeature.ShapeCopy;
-                    if (pPointCol.PointCount <= 3)
+                    if (pPointCol.PointCount <= 4)
                     {
                         MessageBox.Show("结点少于4个！不能在进行删除！", "系统提示");
                         return;
@@ -717,7 +718,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                     else pEnvelope.Expand(ExpandSize, ExpandSize, false);
 
                     pPointCol.RemovePoints(OldVertexIndex, 1);
-                    IPolygon pPolygon = (IPolygon)m_pFeature.Shape;
+                    IPolygon pPolygon = (IPolygon)pPointCol;
 
                     if (!pPolygon.IsClosed)
                     {
@@ -737,6 +738,8 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             }
             catch (Exception ex)
             {
+                CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.AbortEditOperation();
+                System.Windows.Forms.MessageBox.Show("在" + Caption + "过程中发生错误:" + ex.Message + ",请重试", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
         }
         public override void CurGeoPropEditUI_OnGeoPropModifyVertxNode(IPoint pNewPoint, int VertexIndex)
@@ -852,7 +855,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                     return;
                 }
                 IPointCollection pPointsCol = (IPointCollection)m_pFeature.ShapeCopy;
-                if (pPointsCol.PointCount <= 3)
+                if (pPointsCol.PointCount <= 4)
                 {
                     System.Windows.Forms.MessageBox.Show("结点过少不能再进行删除!");
                     return;

@@ -236,8 +236,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                     }
                     if (this.m_pDispFeed != null && (button == 1))
                     {
-                        IPoint movePoint = this.m_pScrD.DisplayTransformation.ToMapPoint(x, y);
-                        this.m_pDispFeed.MoveTo(movePoint);
+                        this.m_pDispFeed.MoveTo(pPoint);
                     }
                     //如果鼠标附近存在图元则将拖拉控制状态设置为真,修改鼠标状态
                     else if (this.IsNearToFeature(pPoint, this.m_pFeature, this.m_pActiveView))

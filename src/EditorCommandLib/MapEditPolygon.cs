@@ -489,6 +489,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             }
             catch (Exception ex)
             {
+                base.CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.AbortEditOperation();
                 System.Windows.Forms.MessageBox.Show("在" + this.Caption + "过程中发生错误:" + ex.Message + ",请重试", System.Windows.Forms.Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 var logger = EventLoggerFactory.GetLoggerFactory().FirstEventLogger;
                 logger.LogEvent(ex);
@@ -559,7 +560,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             {
                 if (this.m_pFeature == null || m_pFeature.ShapeCopy == null) return;
                 IPointCollection pointCol = this.m_pFeature.ShapeCopy as IPointCollection;
-                if (pointCol.PointCount <= 3)
+                if (pointCol.PointCount <= 4)
                 {
                     System.Windows.Forms.MessageBox.Show("结点少于4个！不能在进行删除！", "系统提示");
                     return;
@@ -590,9 +591,10 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 m_SelVertexEle = null;
                 m_pActiveView.PartialRefresh(ESRI.ArcGIS.Carto.esriViewDrawPhase.esriViewGeography | ESRI.ArcGIS.Carto.esriViewDrawPhase.esriViewGeoSelection | ESRI.ArcGIS.Carto.esriViewDrawPhase.esriViewGraphics, null, pExpEnv);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                base.CurEditorBus.CurEditorControllerUI.CurWorkspaceEdit.AbortEditOperation();
+                System.Windows.Forms.MessageBox.Show("在" + this.Caption + "过程中发生错误:" + ex.Message + ",请重试", System.Windows.Forms.Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }
         }
 
@@ -711,7 +713,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                 return;
             }
             IPointCollection pPointCol = (IPointCollection)m_pFeature.ShapeCopy;
-            if (pPointCol.PointCount <= 3)
+            if (pPointCol.PointCount <= 4)
             {
                 MessageBox.Show("结点过少不能再进行删除!");
                 return;

@@ -155,7 +155,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                             if (pfrm.ShowDialog(m_pMapControl.Parent) == DialogResult.OK)
                             {
                                 double pdtoleren = pfrm.InputNum;
-                                pfrm.Close();
+                                pfrm.Dispose();
 
                                 try
                                 {
@@ -210,6 +210,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
                                 }
 
                             }
+                            else pfrm.Dispose();
                         }
 
                     }

@@ -206,7 +206,7 @@ namespace IXVOTEC.TELVOZO.EditorCommandLib
             pVector.XComponent = pToPoint.X - pFromPoint.X;
             pVector.YComponent = pToPoint.Y - pFromPoint.Y;
             if (!double.IsNaN(pFromPoint.Z) && !double.IsNaN(pToPoint.Z))
-                pVector.ZComponent = pToPoint.Z - pToPoint.Z;
+                pVector.ZComponent = pToPoint.Z - pFromPoint.Z;
 
             return pVector.Azimuth * 180d / Math.PI;//返回角度
         }

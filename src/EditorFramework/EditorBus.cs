@@ -97,7 +97,7 @@ namespace IXVOTEC.TELVOZO.EditorFramework
             for (int i = 0; i < m_MapControl.Map.LayerCount; i++)
             {
                 IFeatureLayer pFeatLayer = m_MapControl.Map.get_Layer(i) as IFeatureLayer;
-                if (pFeatLayer == null || !pFeatLayer.Visible) continue;
+                if (pFeatLayer == null || !pFeatLayer.Visible || pFeatLayer.FeatureClass == null) continue;
                 IFeatureCursor pCursor = pFeatLayer.FeatureClass.Search(null, false);
                 for (IFeature pFeature = pCursor.NextFeature(); pFeature != null; pFeature = pCursor.NextFeature())
                 {
@@ -114,6 +114,7 @@ namespace IXVOTEC.TELVOZO.EditorFramework
                         }
                     }
                 }
+                ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(pCursor);
             }
             if (pBestPoint == null) return false;
             pSnapArgs = new GeometrySnapEventArgs(pBestPoint);

@@ -70,6 +70,7 @@ namespace IXVOTEC.TELVOZO.EditorFramework
                 if (((IProximityOperator)pFeature.Shape).ReturnDistance(pPoint) <= dblTolerance)
                     pFeatures.Add(pFeature);
             }
+            ESRI.ArcGIS.ADF.ComReleaser.ReleaseCOMObject(pCursor);
             if (pFeatures.Count <= 1) return pFeatures.Count == 0 ? null : pFeatures[0];
             using (frmFeatureSelection frm = new frmFeatureSelection(pFeatures))
             {

@@ -114,7 +114,7 @@ namespace ESRI.ArcGIS.Controls
             for (int i = m_Map.LayerCount - 1; i >= 0; i--)
             {
                 IFeatureLayer layer = m_Map.get_Layer(i) as IFeatureLayer;
-                if (layer == null || !layer.Visible) continue;
+                if (layer == null || !layer.Visible || layer.FeatureClass == null) continue;
                 ISymbol symbol = Symbol(colors[i % colors.Length]);
                 IFeatureCursor cursor = layer.FeatureClass.Search(null, false);
                 for (IFeature f = cursor.NextFeature(); f != null; f = cursor.NextFeature())

@@ -39,6 +39,7 @@ namespace EditorCommandLib.Tests
         public void PointClickedNearALineVertexSnapsOntoIt()
         {
             AddFeature(Host.LineLayer, 100, 100, 300, 300);
+            Host.MapControl.AddLayer(new ESRI.ArcGIS.Carto.FeatureLayerClass { Name = "数据源缺失" }, 0);   // a visible layer without its data
             Use<MapDrawPoint>();
             Click(102, 101);   // within the tolerance (view width / 200)
             Click(120, 100);   // outside it

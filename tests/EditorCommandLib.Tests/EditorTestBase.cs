@@ -74,6 +74,13 @@ namespace EditorCommandLib.Tests
             ((ContextMenuStrip)field.GetValue(tool)).Items[itemName].PerformClick();
         }
 
+        /// <summary>The feedbacks the map control still draws.</summary>
+        protected System.Collections.IList Feedbacks()
+        {
+            FieldInfo field = typeof(ESRI.ArcGIS.Display.ScreenDisplayClass).GetField("Feedbacks", BindingFlags.NonPublic | BindingFlags.Instance);
+            return (System.Collections.IList)field.GetValue(Host.MapControl.ActiveView.ScreenDisplay);
+        }
+
         /// <summary>All stored features of a layer.</summary>
         protected static IFeature[] Features(IFeatureLayer layer)
         {

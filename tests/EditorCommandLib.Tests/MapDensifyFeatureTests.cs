@@ -32,8 +32,10 @@ namespace EditorCommandLib.Tests
             AddFeature(Host.LineLayer, 100, 100, 500, 100);   // length 400: range (0, 400)
             Use<MapDensifyFeature>();
             bool warned = false, stillOpen = false;
+            Form shown = null;
             Answer(dlg =>
             {
+                shown = dlg;
                 Type(dlg, "400");
                 // the warning opens above the dialog: answer the newest modal form
                 var timer = new Timer { Interval = 50 };
@@ -56,6 +58,7 @@ namespace EditorCommandLib.Tests
 
             Assert.True(warned);
             Assert.True(stillOpen);
+            Assert.True(shown.IsDisposed);
             Assert.Equal(2, Vertices(Features(Host.LineLayer).Single()).Length);
         }
     }

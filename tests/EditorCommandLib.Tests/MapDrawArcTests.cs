@@ -43,18 +43,35 @@ namespace EditorCommandLib.Tests
             Use<MapDrawArc>();
             Click(300, 500);
             Click(700, 500);
+            Click(700, 500);                     // a third click without a move keeps the two points
             Move(500, 700);
             Click(500, 700);
             Assert.Single(Features(Host.LineLayer));
             AssertArc(Features(Host.LineLayer)[0], 300, 700, 500, 700);
 
-            // the third point typed in frmPointCoor
+            // the third point typed in frmPointCoor; the first arc's window is let go
+            var window = typeof(MapDrawArc).GetField("m_frmPointCoor", BindingFlags.NonPublic | BindingFlags.Instance);
+            var first = (Form)window.GetValue(Host.Tools.OfType<MapDrawArc>().Single());
             Click(300, 400);
             Click(700, 400);
+            Assert.True(first.IsDisposed);
             Move(500, 500);
             TypeInWindow("500", "200");
             Assert.Equal(2, Features(Host.LineLayer).Length);
             AssertArc(Features(Host.LineLayer)[1], 300, 700, 400, 200);
+
+            // Esc drops the arc and hides the window; the tool can be left and taken again, twice
+            Click(300, 300);
+            Click(700, 300);
+            Move(500, 400);
+            Key(Keys.Escape);
+            Assert.Empty(Feedbacks());
+            Assert.DoesNotContain(Application.OpenForms.OfType<frmPointCoor>(), f => f.Visible && f.Owner == Host);
+            Assert.Equal(2, Features(Host.LineLayer).Length);
+            Use<MapDrawPoint>();
+            Use<MapDrawArc>();
+            Use<MapDrawPoint>();
+            Assert.IsType<MapDrawPoint>(Host.MapControl.CurrentTool);
         }
     
         [Theory]

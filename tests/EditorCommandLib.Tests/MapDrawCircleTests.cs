@@ -11,6 +11,8 @@ namespace EditorCommandLib.Tests
         public void PressDragReleaseStoresCircleAroundPressPoint()
         {
             Use<MapDrawCircle>();
+            Down(300, 300);                                 // a press and release without a move: no circle, the tool goes on
+            Up(300, 300);
             Down(500, 500);
             Move(600, 500, 1);
             Up(600, 500);

@@ -9,6 +9,11 @@ namespace EditorCommandLib.Tests
         public void ClickMoveDoubleClickStoresCircleOnDiameter()
         {
             Use<MapDrawCircleTwoPoint>();
+            Click(300, 300);                     // Esc takes the preview away
+            Move(400, 400);
+            Key(System.Windows.Forms.Keys.Escape);
+            Assert.Empty(Feedbacks());
+
             Click(400, 500);
             Move(600, 500);
             DblClick(600, 500);

@@ -60,17 +60,21 @@ namespace EditorCommandLib.Tests
         [Fact]
         public void ClickJustOutsideTheCurrentPolygonStartsANewOneAndLeavesTheCurrentOneAlone()
         {
-            Use<MapDrawPolygon>();
+            var tool = Use<MapDrawPolygon>();
             Click(100, 100);
             Click(400, 100);
             Click(400, 400);
             DblClick(100, 400);
 
+            var indexes = new System.Collections.Generic.List<int>();
+            tool.OnEditEntityAddVertexNode += (p, i) => indexes.Add(i);
+            Move(400, 400);                        // over the current polygon's vertex 2
             Move(402, 250);                        // within the tolerance of the current polygon's edge
             Click(402, 250);
             Click(600, 250);
             Click(600, 400);
             DblClick(450, 450);
+            Assert.Equal(new[] { 0, 1, 2, 3 }, indexes);   // the new polygon's vertices, counted from 0
             Move(500, 350);                        // right click inside the new polygon, then a left click there
             Up(500, 350, 2);
             Move(500, 350);

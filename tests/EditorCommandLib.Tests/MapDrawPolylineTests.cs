@@ -78,8 +78,10 @@ namespace EditorCommandLib.Tests
             Click(300, 300);
             DblClick(500, 100);
             Bitmap page = null;
+            Form preview = null;
             Answer(f =>                            // the preview's page, as the dialog shows it; then close it
             {
+                preview = f;
                 var controller = new PreviewPrintController();
                 PrintDocument document = ((PrintPreviewDialog)f).Document;
                 document.PrintController = controller;
@@ -89,6 +91,7 @@ namespace EditorCommandLib.Tests
             });
             Menu(tool, "mnuPreviewGeometry");      // 打印预览线图元
             Assert.NotNull(page);
+            Assert.True(preview.IsDisposed);
             var ink = (from x in Enumerable.Range(0, page.Width) from y in Enumerable.Range(0, page.Height)
                        let c = page.GetPixel(x, y) where c.A > 128 && c.GetBrightness() < 0.5f select new Point(x, y)).ToList();
             Assert.NotEmpty(ink);

@@ -12,12 +12,14 @@ namespace EditorCommandLib.Tests
         public void ClickSelectsPointDragMovesItZoomAndDeleteRemoveIt()
         {
             AddFeature(Host.PointLayer, 100, 200);
+            AddFeature(Host.LineLayer, 300, 400, 600, 600);
             var tool = Use<MapEditPoint>();
             Click(100, 200);                       // select; the tool's own move check arms the drag
             Down(100, 200);
-            Move(300, 400, 1);
-            Up(300, 400);
-            Near(300, 400, (IPoint)Features(Host.PointLayer)[0].Shape);
+            Move(302, 401, 1);                     // dropped within the snapping tolerance of the line's vertex
+            Up(302, 401);
+            Assert.Equal(300, ((IPoint)Features(Host.PointLayer)[0].Shape).X);
+            Assert.Equal(400, ((IPoint)Features(Host.PointLayer)[0].Shape).Y);
 
             Menu(tool, "mnuZoomToCurFeature");     // extent = point expanded by a tenth of the view each side
             var extent = Host.MapControl.ActiveView.Extent;

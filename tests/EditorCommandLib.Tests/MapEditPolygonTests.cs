@@ -52,7 +52,7 @@ namespace EditorCommandLib.Tests
             Assert.Equal("400", Host.PropertyPanel.TxtX.Text);
         }
 
-        /// <summary>Both polygon tools refuse 删除节点 once the ring holds three points (closing point included).</summary>
+        /// <summary>Both polygon tools refuse 删除节点 on a triangle (four points, closing point included).</summary>
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -70,14 +70,23 @@ namespace EditorCommandLib.Tests
             string message = null;
             Answer(box => { message = MapDrawArcTests.MessageText(box); Press(box, "OK"); });
             Move(250, 400);
-            Menu(tool, "mnuDeleteNode");            // a triangle (4 points) may lose one
-            Assert.Null(message);
-            Assert.Equal(3, Vertices(Features(Host.PolygonLayer)[0]).Length);
-
-            Move(400, 100);
             Menu(tool, "mnuDeleteNode");
             Assert.Equal("结点过少不能再进行删除!", message);
-            Assert.Equal(3, Vertices(Features(Host.PolygonLayer)[0]).Length);
+            Assert.Equal(4, Vertices(Features(Host.PolygonLayer)[0]).Length);
+        }
+
+        [Fact]
+        public void PanelDeleteOfAVertexThatIsNotThereShowsTheErrorAndChangesNothing()
+        {
+            AddFeature(Host.PolygonLayer, 100, 100, 100, 400, 400, 400, 400, 100);
+            Use<MapEditPolygon>();
+            Click(250, 250);
+            string message = null;
+            Answer(box => { message = MapDrawArcTests.MessageText(box); Press(box, "OK"); });
+            Host.PropertyPanel.TxtIndex.Text = "9";
+            ((Button)Host.PropertyPanel.Controls["Btn2"]).PerformClick();   // 删除节点
+            Assert.StartsWith("在编辑多边形过程中发生错误", message);
+            Assert.Equal(5, Vertices(Features(Host.PolygonLayer)[0]).Length);
         }
     }
 }

@@ -27,6 +27,12 @@ namespace EditorCommandLib.Tests
             Assert.Equal(XYCoordinates(expected), v.SelectMany(p => new[] { p.X, p.Y }));
             Near(100, 100, v[0]);
             Near(500, 100, v[v.Length - 1]);
+
+            System.Windows.Forms.Form cancelled = null;   // cancelled, the dialog is let go and the line stays
+            Answer(dlg => { cancelled = dlg; Press(dlg, "取消"); });
+            Click(v[v.Length / 2].X, v[v.Length / 2].Y);
+            Assert.True(cancelled.IsDisposed);
+            Assert.Equal(v.Length, Vertices(Features(Host.LineLayer).Single()).Length);
         }
 
         private static double[] XYCoordinates(IPolyline line)

@@ -71,7 +71,13 @@ namespace IXVOTEC.TELVOZO.EditorHost
             int i = m_ButtonCount++;
             Button pButton = new Button { Text = strText, Name = "Btn" + i };
             pButton.SetBounds(4 + (i % 3) * 98, 380 + (i / 3) * 30, 94, 26);
-            pButton.Click += (s, e) => { pClick(); RefreshVertices(); };
+            pButton.Click += (s, e) =>
+            {
+                pClick();
+                int iSelected = VertexList.SelectedIndices.Count > 0 ? VertexList.SelectedIndices[0] : -1;
+                RefreshVertices();
+                SelectVertex(iSelected);
+            };
             Controls.Add(pButton);
         }
 

@@ -85,7 +85,9 @@ namespace EditorCommandLib.Tests
             v = Line();
             Assert.Equal(new[] { 100.0, 300, 500 }, v.Select(p => p.X));
 
-            Panel(3, 1);                           // 选择节点: a marker on vertex 1, after the vertex marks
+            Host.PropertyPanel.VertexList.Items[1].Selected = true;
+            Panel(3, 1);                           // 选择节点: a marker on vertex 1, after the vertex marks; the list keeps it selected
+            Assert.Equal(1, Host.PropertyPanel.VertexList.SelectedIndices[0]);
             var elements = (System.Collections.Generic.List<IElement>)typeof(MapClass)
                 .GetField("Elements", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Host.MapControl.Map);
             var marker = (IPoint)elements.Last().Geometry;
